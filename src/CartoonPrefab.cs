@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using UPersian.Components;
-using VideoPlayer;
+using Sentry;
 using RTLTMPro;
 using TMPro;
 using SimpleJSON;
@@ -58,6 +58,9 @@ public class CartoonPrefab : MonoBehaviour
     public string avatar = "";
     public string feature_avatar = "";
     public int counter;
+
+    // SetButtons' buttonCount values.
+    public static class cartoonMode { public const int Error = 0, Soon = 1, Download = 2; }
 
     /// <summary>
     /// Only m == 0 clears anything; other values leave the sprite and texture as they are.

@@ -75,7 +75,7 @@ public class Collection : MonoBehaviour
     {
         refresh();
         var id = PageStack.instance.detailID;
-        var url = "https://api.example/get_lock_product/";
+        var url = NetworkManager.LOCKPRODUCT;
 
         // detailID only decides whether the request is sent; the URL does not include it.
         if (id != null)

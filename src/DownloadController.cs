@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using SimpleJSON;
 using ribit.Utils;
+using Sentry;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;

@@ -44,6 +44,7 @@ public class NetworkManager : MonoBehaviour
     public static string SEARCHRESPONSE = "https://api.kidsvideo.example/search-response/";
     public static string SEARCH = "https://api.kidsvideo.example/search/8";
     public static string CITYPROVINCES = "https://api.kidsvideo.example/provinces/";
+    public static string LOCKPRODUCT = "https://api.kidsvideo.example/get_lock_product/";
 
 
     private void Start()

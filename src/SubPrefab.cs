@@ -5,7 +5,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using UPersian.Components;
-using VideoPlayer;
 using SimpleJSON;
 using UnityEngine.Video;
 

@@ -25,6 +25,7 @@ public class Support : MonoBehaviour
     public GameObject network;
     public GameObject offline;
     public bool isOffline;
+    public string url = "https://support.kidsvideo.example";
 
     // Start is called before the first frame update
     void Start()
@@ -43,7 +44,6 @@ public class Support : MonoBehaviour
     {
         network.SetActive(true);
         offline.SetActive(false);
-        var url = "https://support.kidsvideo.example";
         var webGet = new HtmlWeb();
         try
         {
@@ -149,7 +149,7 @@ public class Support : MonoBehaviour
 
                             NetworkManager
                                 .instance
-                                .GetFile("https://support.kidsvideo.example/" + imageurl, (file) =>
+                                .GetFile(url + "/" + imageurl, (file) =>
                                 {
                                     newc.SetBGImage(file);
                                 }, (err) =>
@@ -184,7 +184,7 @@ public class Support : MonoBehaviour
         NetSupportPref newPic = Instantiate(Network, trans);
         NetworkManager
             .instance
-            .GetFile("https://support.kidsvideo.example/" + val, (file) =>
+            .GetFile(url + "/" + val, (file) =>
             {
                 newPic.SetBGImage(file);
             }, (err) =>

@@ -346,7 +346,7 @@ public class builtInFilmsControl : MonoBehaviour
         //Deleting original mp4 file
         String path = ScreenManager.instance.CartoonDirectory + "/";
         // Movies are stored as .mp4 and every other type as .mp3.
-        if (cartoon.fileType == ClassificationContentType.MOVIE)
+        if (cartoon.fileType == FileType.MP4)
         {
 
             path += cartoon.avFileid + ".mp4";

@@ -1,0 +1,5 @@
+using TMPro;
+
+public class TMP_InputField2 : TMP_InputField
+{
+}
