@@ -311,8 +311,8 @@ public class CartoonPrefab : MonoBehaviour
             id = json["id"];
             productType = json["product_type"];
             string file_type = json["files"][0]["file_type"];
-            // File type "2" means MP3; every other value is treated as MP4.
-            fileType = (file_type == "2") ? FileType.MP3 : FileType.MP4;
+            // File type "2" means MP4, as on the detail page; every other value is treated as HLS.
+            fileType = (file_type == "2") ? FileType.MP4 : FileType.HLS;
         }
         else if (flag == 3)
         {

@@ -399,6 +399,7 @@ public class DownloadController : MonoBehaviour
 
         // Subscribed after DownloadFileAsync is called.
         dm.DownloadProgressChanging += OnProgressChanged;
+        dm.OnDownloadCompleted += DownloadCompleted;
 
         isPaused = false;
         Downloading = true;

@@ -234,6 +234,7 @@ public class PlayerControl : MonoBehaviour
             
 
             Destroy(videoControllerGO);
+            encryptFile();
         }
         else if ((playerFile == PlayerControl.Type.MP3_FILE && File.Exists(ScreenManager.instance.SelectedUrl)) || playerFile == PlayerControl.Type.STREAM)
         {

@@ -65,16 +65,14 @@ public class QualityPref : MonoBehaviour
     /// </summary>
     public bool IsEnoughSpaceAvailable()
     {
-        string path2 = System.IO.Path.GetPathRoot(ScreenManager.instance.CartoonDirectory);
-        // Takes the root, e.g. "C:\", drops its last two characters to get "C", then adds ":\\"
-        // back.
-        string path= path2.Remove(path2.Length -2);
+        // The root as it is, e.g. "C:\" or "/".
+        string path = System.IO.Path.GetPathRoot(ScreenManager.instance.CartoonDirectory);
         UtilityClass.Log(path);
         ulong FreeBytesAvailable;
         ulong TotalNumberOfBytes;
         ulong TotalNumberOfFreeBytes;
 
-        bool success = GetDiskFreeSpaceEx(path+":\\", out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes);
+        bool success = GetDiskFreeSpaceEx(path, out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes);
         if (!success)
         {
             UtilityClass.Log("Error occurred ");

@@ -30,12 +30,13 @@ public class Support : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        Load();
     }
 
     void OnEnable()
     {
-        // The page is loaded again only after a previous attempt went offline; the first load has
-        // to be started elsewhere.
+        // Start makes the first load; the page is loaded again only after a previous attempt went
+        // offline.
         if(isOffline)
         Load();
     }

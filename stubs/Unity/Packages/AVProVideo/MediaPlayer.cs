@@ -108,7 +108,8 @@ namespace RenderHeads.Media.AVProVideo
                 clock.Restart();
                 if (startedRaised) return;
                 startedRaised = true;
-                owner.Raise(MediaPlayerEvent.EventType.Started);
+                // Raised at the next frame, as the player reports its events from its update.
+                EngineHost.Post(() => owner.Raise(MediaPlayerEvent.EventType.Started));
             }
 
             public void Pause()
