@@ -1,20 +1,30 @@
-// Stand-in for UnityEngine.UI's InputField (Unity UI package, not available here).
+// Stand-in for UnityEngine.UI's InputField (Unity UI package, not available here), with the text
+// entry that TMPro's TMP_InputField shares.
 using System;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable
+    public class InputField : TextEntry<Text, InputField.OnChangeEvent, InputField.SubmitEvent>
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
 
-        [SerializeField] protected Text m_TextComponent;
-        [SerializeField] protected string m_Text = "";
-        [SerializeField] protected OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] protected SubmitEvent m_OnEndEdit = new SubmitEvent();
+        protected override void UpdateLabel()
+        {
+            if (m_TextComponent != null) m_TextComponent.text = m_Text;
+        }
+    }
 
-        public Text textComponent
+    public abstract class TextEntry<TLabel, TChange, TSubmit> : Selectable
+        where TLabel : Graphic where TChange : UnityEvent<string>, new() where TSubmit : UnityEvent<string>, new()
+    {
+        [SerializeField] protected TLabel m_TextComponent;
+        [SerializeField] protected string m_Text = "";
+        [SerializeField] protected TChange m_OnValueChanged = new TChange();
+        [SerializeField] protected TSubmit m_OnEndEdit = new TSubmit();
+
+        public TLabel textComponent
         {
             get => m_TextComponent;
             set
@@ -37,8 +47,8 @@ namespace UnityEngine.UI
             }
         }
 
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+        public TChange onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public TSubmit onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public bool isFocused => s_Selected == this;
 
         protected override void OnEnable()
@@ -47,9 +57,6 @@ namespace UnityEngine.UI
             UpdateLabel();
         }
 
-        void UpdateLabel()
-        {
-            if (m_TextComponent != null) m_TextComponent.text = m_Text;
-        }
+        protected abstract void UpdateLabel();
     }
 }

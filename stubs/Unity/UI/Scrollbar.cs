@@ -5,36 +5,24 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Scrollbar : Selectable
+    public class Scrollbar : ValueSelectable<Scrollbar.ScrollEvent>
     {
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
-
-        [SerializeField] protected float m_Value;
-        [SerializeField] protected ScrollEvent m_OnValueChanged = new ScrollEvent();
-
-        public float value { get => m_Value; set => Set(value, true); }
-        public ScrollEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool send)
-        {
-            input = Mathf.Clamp01(input);
-            if (m_Value == input) return;
-            m_Value = input;
-            if (send) m_OnValueChanged.Invoke(input);
-        }
     }
 
-    public class Slider : Selectable
+    public class Slider : ValueSelectable<Slider.SliderEvent>
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
+    }
 
+    // The value Scrollbar and Slider share: kept in 0..1, its event fired when it changes.
+    public abstract class ValueSelectable<TEvent> : Selectable where TEvent : UnityEvent<float>, new()
+    {
         [SerializeField] protected float m_Value;
-        [SerializeField] protected SliderEvent m_OnValueChanged = new SliderEvent();
+        [SerializeField] protected TEvent m_OnValueChanged = new TEvent();
 
         public float value { get => m_Value; set => Set(value, true); }
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public TEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
