@@ -278,6 +278,7 @@ public class ProductPage : MonoBehaviour
         cartoon.id = PageStack.instance.detailID;
         cartoon.productType = productType;
         cartoon.price = price;
+        cartoon.isUsingISP = false;
         SetDescription(json);
 
         string feature_avatarPath = json["feature_avatar"]["xhdpi"];

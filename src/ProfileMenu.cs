@@ -103,7 +103,6 @@ public class ProfileMenu : MonoBehaviour
         NetworkManager.instance.Post(NetworkManager.SAVEAGE + selectedAge, new JSONObject().ToString(), (text) =>
         {
             UtilityClass.Log(text);
-            ScreenManager.instance.HomeController.limit = selectedAge;
             ScreenManager.instance.HomeController.refresh();
             ScreenManager.instance.HomeController.OnMoreCartoonsClicked();
             ScreenManager.instance.ShowWaitPage(false);
