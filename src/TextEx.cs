@@ -12,15 +12,10 @@ public static class TextEx
     }
 
     /// <summary>
-    /// Shapes each line on its own, so the lines keep their top-to-bottom order.
+    /// ArabicFixer.Fix shapes line by line, so the lines keep their top-to-bottom order.
     /// </summary>
     public static void SetTextAndWrap(this Text text, string value, bool showTashkeel = false, bool useHinduNumbers = false)
     {
-        string[] lines = (value ?? "").Replace("\r", "").Split('\n');
-        for (int i = 0; i < lines.Length; i++)
-        {
-            lines[i] = ArabicFixer.Fix(lines[i], showTashkeel, useHinduNumbers);
-        }
-        text.text = string.Join("\n", lines);
+        SetText(text, value, showTashkeel, useHinduNumbers);
     }
 }

@@ -129,14 +129,8 @@ public class DownloadPlayTests
         using var c = new Client();
         c.Login();
         c.Server.BytesPerSecond = 300_000;
-        Detail(c, "101");
-        c.Click("DetailPage/cartoon/DownloadButton");
-        c.UntilShown(Quality + "#2");
-        c.Click(Quality + "#2");
-        Detail(c, "105");
-        c.Click("DetailPage/cartoon/DownloadButton");
-        c.UntilShown(Quality);
-        c.Click(Quality);
+        Choose(c, "101", "#2");
+        Choose(c, "105");
         Assert.True(c.Shown("PopUpmanager/downloadOtherError"));
         Assert.Equal("ستاره‌های دریا", c.Text("DownloadPage/queuefilmPanel/qfilmPanel/queuefilmPrefab(Clone)/faName"));
         Assert.Contains("Little Rabbit", c.Text(Panel + "fullName"));
@@ -158,10 +152,7 @@ public class DownloadPlayTests
         using var c = new Client();
         c.Login();
         c.Server.BytesPerSecond = 300_000;
-        Detail(c, "101");
-        c.Click("DetailPage/cartoon/DownloadButton");
-        c.UntilShown(Quality + "#2");
-        c.Click(Quality + "#2");
+        Choose(c, "101", "#2");
         c.Until(() => File.Exists(Movie(c, "1011") + ".part"), what: "the part file");
         c.Click(Panel + "CancelDownload");
         c.Click("PopUpmanager/answerBox(Clone)/yes");
@@ -192,9 +183,7 @@ public class DownloadPlayTests
         var file = c.Server.Data.products.Single(p => p.id == 110).files[0];
         file.qualities.Add("480");
         file.duration = 2_000_000_000; // far larger than any free disk space
-        c.Click("DetailPage/cartoon/DownloadButton");
-        c.UntilShown(Quality);
-        c.Click(Quality);
+        Choose(c, null);
         Assert.Equal("109.1 TB", c.Text("PopUpmanager/DownloadSizeError/size"));
         c.Click("PopUpmanager/DownloadSizeError/Close");
         c.Click("PopUpmanager/qualityPopup/Close");
@@ -220,13 +209,19 @@ public class DownloadPlayTests
     {
         c.Login();
         c.Server.BytesPerSecond = 50_000_000;
-        Detail(c, "101");
-        c.Click("DetailPage/cartoon/DownloadButton");
-        c.UntilShown(Quality + "#2");
-        c.Click(Quality + "#2");
+        Choose(c, "101", "#2");
         c.UntilShown(Finished);
         c.Click(Finished + "/PlayLater");
         c.UntilShown(Listed);
+    }
+
+    /// <summary>Download pressed on a title's detail page (the one shown when id is null), then a quality chosen.</summary>
+    static void Choose(Client c, string id, string nth = "")
+    {
+        if (id != null) Detail(c, id);
+        c.Click("DetailPage/cartoon/DownloadButton");
+        c.UntilShown(Quality + nth);
+        c.Click(Quality + nth);
     }
 
     static void Play(Client c, string id)

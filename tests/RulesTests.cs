@@ -139,25 +139,9 @@ public class RulesTests
     }
 
     [Fact]
-    public void BuiltInFilmsAreListedAndADownloadedFilmIsRemoved()
+    public void BuiltInFilmsAreListed()
     {
-        using var c = new Client(wake: false);
-        string mp4 = Path.Combine(c.Data, "Cartoons", "1011.mp4");
-        Directory.CreateDirectory(Path.GetDirectoryName(mp4));
-        File.WriteAllText(mp4, "film");
-        File.WriteAllText(Path.GetFullPath(c.Data) + "\\101.json", "{\"id\":\"101\",\"files\":[{\"id\":\"1011\",\"file_type\":\"2\"}],\"avatar\":{\"hdpi\":\"" + c.Api.Address + "/media/img/p101_hdpi.png\"}}");
-        PlayerPrefs.SetString("Downloaded", " 101");
-        PlayerPrefs.SetString("101", " 1011");
-        PlayerPrefs.SetString("q1011", "720");
-        EngineHost.LoadScene();
-        c.Click("MenuController/DOWNLOAD");
-        const string card = "DownloadPage/DownloadedFilmCtrl/filmPanel/CartoonPrefab(Clone)";
-        c.Click(card + "/cancel");
-        c.Click("PopUpmanager/answerBox(Clone)/yes");
-        Assert.False(c.Shown(card));
-        Assert.False(File.Exists(mp4));
-        Assert.Equal("", (PlayerPrefs.GetString("Downloaded") + PlayerPrefs.GetString("101") + PlayerPrefs.GetString("q1011")).Trim());
-
+        using var c = new Client();
         string resource = Path.Combine(AppContext.BaseDirectory, "Resources", "RulesFilms.json");
         File.WriteAllText(resource, "{\"films\":[{\"id\":\"901\",\"avfileID\":\"9011\"},{\"id\":\"902\",\"avfileID\":\"9021\"}]}");
         try

@@ -12,7 +12,6 @@ namespace Unity.VideoHelper
 
         public float Position
         {
-            get { return Played.fillAmount; }
             set { Played.fillAmount = float.IsNaN(value) ? 0 : Mathf.Clamp01(value); }
         }
     }

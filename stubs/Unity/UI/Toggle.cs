@@ -14,7 +14,7 @@ namespace UnityEngine.UI
         [SerializeField] protected ToggleGroup m_Group;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
+        public bool isOn { get => m_IsOn; set => Set(value); }
 
         public ToggleGroup group
         {
@@ -25,8 +25,6 @@ namespace UnityEngine.UI
                 if (value != null) value.RegisterToggle(this);
             }
         }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
@@ -41,26 +39,24 @@ namespace UnityEngine.UI
 
         // In a group the others are switched off (their events fire) before this one reports;
         // the last toggle on stays on unless the group allows switching off.
-        void Set(bool value, bool send)
+        void Set(bool value)
         {
             if (m_IsOn == value) return;
             if (m_Group != null)
             {
                 m_Group.RegisterToggle(this);
-                if (!value && !m_Group.allowSwitchOff && !m_Group.AnyOtherOn(this)) return;
+                if (!value && !m_Group.m_AllowSwitchOff && !m_Group.AnyOtherOn(this)) return;
             }
             m_IsOn = value;
-            if (value && m_Group != null) m_Group.SwitchOthersOff(this, send);
-            if (send) onValueChanged.Invoke(value);
+            if (value && m_Group != null) m_Group.SwitchOthersOff(this);
+            onValueChanged.Invoke(value);
         }
     }
 
     public class ToggleGroup : UIBehaviour
     {
-        [SerializeField] protected bool m_AllowSwitchOff;
+        [SerializeField] internal bool m_AllowSwitchOff;
         readonly List<Toggle> m_Toggles = new List<Toggle>();
-
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
         public void RegisterToggle(Toggle toggle)
         {
@@ -71,11 +67,9 @@ namespace UnityEngine.UI
 
         internal bool AnyOtherOn(Toggle toggle) => Others(toggle).Exists(t => t.isOn);
 
-        internal void SwitchOthersOff(Toggle toggle, bool send)
+        internal void SwitchOthersOff(Toggle toggle)
         {
-            foreach (var t in Others(toggle))
-                if (send) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
+            foreach (var t in Others(toggle)) t.isOn = false;
         }
     }
 }

@@ -64,8 +64,6 @@ namespace UnityEngine.Events
 
         protected void RemoveCall(Delegate call) => calls.RemoveAll(d => d.Equals(call));
 
-        public void RemoveAllListeners() => calls.Clear();
-
         internal void AddPersistent(Delegate call, PersistentListenerMode mode, PersistentCall c)
         {
             c.target = call.Target as Object;

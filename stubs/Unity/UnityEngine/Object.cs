@@ -41,8 +41,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) => EngineHost.QueueDestroy(obj, t);
 
-        public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
-
         public static void DontDestroyOnLoad(Object target) { }
 
         public static T FindObjectOfType<T>() where T : Object

@@ -99,7 +99,6 @@ namespace UnityEngine
         public static void Log(object message) => EngineHost.Output("log: " + message);
         public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 
         public static void LogException(Exception e)
         {

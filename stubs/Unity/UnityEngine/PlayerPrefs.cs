@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.PlayerPrefs (Unity engine, not available here): a JSON object file in Application.persistentDataPath.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.Json;
 
@@ -28,9 +27,7 @@ namespace UnityEngine
                     foreach (var p in doc.RootElement.EnumerateObject())
                     {
                         if (p.Value.ValueKind == JsonValueKind.String) values[p.Name] = p.Value.GetString();
-                        else if (p.Value.ValueKind != JsonValueKind.Number) continue;
-                        else if (p.Value.GetRawText().IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && p.Value.TryGetInt32(out int i)) values[p.Name] = i;
-                        else values[p.Name] = p.Value.GetSingle();
+                        else if (p.Value.ValueKind == JsonValueKind.Number && p.Value.TryGetInt32(out int i)) values[p.Name] = i;
                     }
                 }
                 catch (Exception e) when (e is JsonException || e is InvalidOperationException) { Debug.LogError("PlayerPrefs file unreadable: " + e.Message); }
@@ -49,23 +46,8 @@ namespace UnityEngine
         }
 
         public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
-        public static int GetInt(string key, int defaultValue = 0) => Get(key, defaultValue);
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key)
-        {
-            if (Values.Remove(key)) Save();
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
 
         public static void Save()
         {
@@ -77,13 +59,7 @@ namespace UnityEngine
                 foreach (var p in Values)
                 {
                     if (p.Value is string s) w.WriteString(p.Key, s);
-                    else if (p.Value is int i) w.WriteNumber(p.Key, i);
-                    else
-                    {
-                        w.WritePropertyName(p.Key);
-                        string f = ((float)p.Value).ToString("R", CultureInfo.InvariantCulture);
-                        w.WriteRawValue(f.IndexOfAny(new[] { '.', 'E' }) < 0 ? f + ".0" : f);
-                    }
+                    else w.WriteNumber(p.Key, (int)p.Value);
                 }
                 w.WriteEndObject();
             }
