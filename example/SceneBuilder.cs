@@ -114,6 +114,9 @@ public static class SceneBuilder
             player.videoControllerGOPrefab = video.gameObject;
             player.videoStreamGOPrefab = song.gameObject;
             Put(sm, player.transform, "faName", "enName");
+            var panel = Add<MAnimation>(New("MAnimation", player.transform));
+            panel.Group = Add<CanvasGroup>(panel.gameObject);
+            (panel.In, panel.Out, panel.OutDuration2) = (fade.In, fade.Out, 1);
 
             var detail = Add<ProductPage>(ps.DetailPage);
             detail.cartoon = Card("cartoon", detail.transform);
@@ -163,6 +166,8 @@ public static class SceneBuilder
             Put(pm, pm.qualityPopup.transform, "qualityPanel");
             Fill(pm);
             sm.VideoPlayError = pm.VideoPlayError;
+
+            Add<UPersianTextExample>(New("UPersianTextExample"));
 
             // Everything else by the rule.
             foreach (var root in EngineHost.Roots.ToArray())
@@ -254,6 +259,9 @@ public static class SceneBuilder
             Click(New("sendComment", comments.selectInputComment.transform), comments.sendComment);
 
             Click(New("Load", support.offline.transform), support.Load);
+            On(Click(New("show", player.transform), panel.show).onClick, panel.gameObject.SetActive, true);
+            Click(New("ContrlollIn", player.transform), panel.ContrlollIn);
+            Click(New("ContrlollNotIn", player.transform), panel.ContrlollNotIn);
             Click(New("openSubscriptionurl", profile.transform), profile.openSubscriptionurl);
             var gift = Btn("GiftCode", profile.transform);
             On(gift.onClick, sm.ShowLoginProcess, true);
@@ -265,6 +273,7 @@ public static class SceneBuilder
                 dc.downloadPanel, dc.queuefilmPanel, dc.downloadingSign, detail.Comments, detail.Related, detail.playTrailerButton,
                 support.offline, search.nothingFound, sm.collectionManageerInstance.nullFilmLock, profile.listLock.nullFilmLock,
                 song.net.gameObject, song.ControlsPanel.gameObject, row.filmRow3.gameObject, row.filmRow4.gameObject, row.filmRow5.gameObject);
+            ps.HomePage.transform.SetAsLastSibling(); // the front page at the start
         }
 
         CartoonPrefab Card(string name, Transform parent, bool active = true)
@@ -345,6 +354,7 @@ public static class SceneBuilder
             var c = g.GetComponent(type) ?? g.AddComponent(type);
             if (c is MenuButton m)
             {
+                m.selectedIcon = New("selectedIcon", g.transform, false); // shown once picked
                 m.ButtonObject = g;
                 m.button = Add<Button>(g);
             }

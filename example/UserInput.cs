@@ -36,6 +36,7 @@ public static class UserInput
                 case "click": Click(rest); break;
                 case "type": Type(args[0], args.Length > 1 ? args[1] : ""); break;
                 case "key": Key(rest); break;
+                case "mouse": Mouse(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture)); break;
                 case "scroll": Scroll(args[0], float.Parse(args[1], CultureInfo.InvariantCulture)); break;
                 case "leave": Leave(rest); break;
                 default: EngineHost.Output("unknown command " + words[0]); return true;
@@ -128,6 +129,15 @@ public static class UserInput
         return true;
     }
 
+    /// <summary>
+    /// Moves the mouse by dx, dy: the axes for the next frame.
+    /// </summary>
+    public static void Mouse(float dx, float dy)
+    {
+        Input.SetAxis("Mouse X", dx);
+        Input.SetAxis("Mouse Y", dy);
+    }
+
     public static bool Scroll(string path, float value)
     {
         var g = Find(path);
@@ -156,7 +166,7 @@ public static class UserInput
 
     /// <summary>
     /// The active objects under path (the whole scene without), one a line, indented two spaces a
-    /// level: name, a text's original text in quotes, [sprite WxH], (disabled), (on).
+    /// level: name, a text's original text in quotes, [sprite WxH], (disabled), (on), (alpha A).
     /// </summary>
     public static string Show(string path = null)
     {
@@ -178,6 +188,7 @@ public static class UserInput
             lines.Append(" [sprite ").Append((int)image.sprite.rect.width).Append('x').Append((int)image.sprite.rect.height).Append(']');
         if (g.GetComponent<Selectable>() is Selectable s && !s.interactable) lines.Append(" (disabled)");
         if (g.GetComponent<Toggle>() is Toggle t && t.isOn) lines.Append(" (on)");
+        if (g.GetComponent<CanvasGroup>() is CanvasGroup group) lines.Append(" (alpha ").Append(group.alpha.ToString("0.00", CultureInfo.InvariantCulture)).Append(')');
         lines.Append('\n');
         foreach (var child in Children(g)) Describe(child, depth + 1, lines);
     }

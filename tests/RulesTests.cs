@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UPersian.Components;
@@ -160,11 +159,7 @@ public class RulesTests
     public void PersianExampleRowScrollButtonsAndSearchMenu()
     {
         using var c = new Client();
-        var g = new GameObject("UPersianTextExample");
-        g.SetActive(false);
-        var text = Add<RtlText>(g);
-        typeof(UPersianTextExample).GetField("upText", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Add<UPersianTextExample>(g), text);
-        g.SetActive(true);
+        var text = c.Find("UPersianTextExample/upText").GetComponent<RtlText>();
         Assert.Equal("سلام بدون نیاز به تغییر متن!", text.BaseText);
         Assert.True(c.Printed("log: " + text.text) && c.Printed("log: " + text.BaseText));
 
@@ -188,20 +183,21 @@ public class RulesTests
     public void FadesChangeAlphaOverFramesAndHide()
     {
         using var c = new Client();
-        var g = new GameObject("fade");
-        var m = Add<MAnimation>(g);
-        var group = m.Group = Add<CanvasGroup>(g);
-        (m.In, m.Out, m.OutDuration2, m.OutDuration) = (AnimationCurve.Linear(0, 0, 1, 1), AnimationCurve.Linear(0, 1, 1, 0), 1, 0.3f);
-        m.ContrlollIn();
+        PageStack.instance.VideoPlayer.SetActive(true);
+        var m = c.Find("VideoPlayer/MAnimation").GetComponent<MAnimation>();
+        var group = m.Group;
+        group.alpha = 0;
+        c.Click("VideoPlayer/ContrlollIn");
         c.Until(() => group.alpha > 0.2f && group.alpha < 0.8f, what: "half faded in");
         c.Until(() => group.alpha == 1);
         m.open = true; // fades are ignored
-        m.ContrlollNotIn();
-        c.Wait(0);
+        c.Click("VideoPlayer/ContrlollNotIn");
         Assert.Equal(1f, group.alpha);
         m.open = false;
-        m.ContrlollNotIn();
-        c.Until(() => !g.activeSelf && group.alpha == 0, what: "OutFinished");
+        c.Click("VideoPlayer/ContrlollNotIn");
+        c.Until(() => !c.Shown("VideoPlayer/MAnimation") && group.alpha == 0, what: "OutFinished");
+        c.Click("VideoPlayer/show");
+        Assert.Equal("MAnimation (alpha 1.00)", Line(c, "VideoPlayer/MAnimation"));
 
         var a = Add<Unity.VideoHelper.Animation.CanvasGroupAnimator>(new GameObject("controls"));
         (a.Group, a.In, a.Out, a.InDuration, a.OutDuration, a.isEnabled) = (Add<CanvasGroup>(a.gameObject), m.In, m.Out, 0.2f, 0.2f, true);
