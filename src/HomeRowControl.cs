@@ -100,6 +100,7 @@ public class HomeRowControl : MonoBehaviour
         {
             MoreCartoonsLoading.SetActive(false);
             MoreCartoonsSorry.SetActive(true);
+            MoreCartoonsButton.SetActive(true);
         });
       
     }

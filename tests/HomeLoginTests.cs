@@ -23,12 +23,16 @@ public class HomeLoginTests
         return doc.RootElement.TryGetProperty("token", out var t) ? t.GetString() : null;
     }
 
-    /// <summary>The program started with a token saved by an earlier session.</summary>
-    static Client StartWithToken(Func<ApiState, string> token)
+    /// <summary>The program started with a token saved by an earlier session; down: the network test fails.</summary>
+    static Client StartWithToken(Func<ApiState, string> token, bool down = false)
     {
         var c = new Client(false);
         lock (c.Server) PlayerPrefs.SetString("token", token(c.Server));
+        string netTest = NetworkManager.NETTEST;
+        if (down) NetworkManager.NETTEST = "http://localhost:1"; // nothing listens there
         EngineHost.LoadScene();
+        c.Wait(0); // the first frame's Start asks for the network test
+        NetworkManager.NETTEST = netTest;
         return c;
     }
 
@@ -52,7 +56,11 @@ public class HomeLoginTests
             var token = s.Token("09120000001", null);
             s.ProfileOf(token).Age = 2;
             return token;
-        });
+        }, down: true);
+        const string more = "HomePage/parent/MoreCartoonsPanel/";
+        c.UntilShown(more + "MoreCartoonsButton");
+        Assert.True(c.Shown(more + "MoreCartoonsSorry") && !c.Shown(Row));
+        c.Click(more + "MoreCartoonsButton");
         c.Until(() => Count(c, Row + "#4/filmRow3") == 2 && Count(c, Row + "#5/filmRow5") == 3, what: "the first page");
         Assert.True(c.Shown("ScreenManager/LogoutButton") && !c.Shown("ScreenManager/LoginButton"));
         Assert.Equal(4, Count(c, Row + "#1/filmRow5"));                    // mode 5
