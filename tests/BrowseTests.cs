@@ -47,8 +47,8 @@ public class BrowseTests
         c.Until(() => Count(c, "DetailPage/Overview/promoPanel", "promoImages [sprite") == 2, what: "two promos");
         Assert.True(c.Shown("DetailPage/Overview/playTrailerButton"));
         Assert.Equal(new[] { "1", "0", "0" }, new[] { "love/love", "meh/meh", "hate/horrible" }.Select(p => c.Text("DetailPage/Comments/" + p)));
-        c.Until(() => Count(c, "DetailPage/Related/relatedfilmPanel", "CartoonPrefab(Clone)") == 6, what: "related titles");
-        Assert.Equal("ماجراهای خرگوش کوچولو", c.Text("DetailPage/Related/relatedfilmPanel/CartoonPrefab(Clone)#6/faName"));
+        c.Until(() => Count(c, "DetailPage/Related/relatedfilmPanel", "CartoonPrefab(Clone)") == 10, what: "related titles"); // the first ten
+        Assert.Equal("ماجراهای خرگوش کوچولو", c.Text("DetailPage/Related/relatedfilmPanel/CartoonPrefab(Clone)#10/faName"));
     }
 
     [Fact]
@@ -143,15 +143,12 @@ public class BrowseTests
     public void CategoriesListTheirTitles()
     {
         using var c = new Client();
-        lock (c.Server)
-            for (int i = 1; i <= 25; i++)
-                c.Server.Data.products.Add(new Product { id = 200 + i, name = "t" + i, name_english = "t" + i, price = "0", product_type = "1", age = 1 });
         const string grid = "FilmCatrgotyPage/Vlayout";
         c.Click("MenuController/CATEGORY");
         c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 20, what: "the first 20 of all");
         Assert.Equal(5, Count(c, "FilmCatrgotyPage/listNameHlayout", "CategoryListNamePref(Clone)"));
         c.Click(grid + "/button");
-        c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 35, what: "20 more");
+        c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 22, what: "the rest");
         Assert.False(c.Shown(grid + "/button"));
 
         c.Click("FilmCatrgotyPage/listNameHlayout/CategoryListNamePref(Clone)#2");

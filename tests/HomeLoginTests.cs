@@ -171,12 +171,16 @@ public class HomeLoginTests
         c.Click("PopUpmanager/FamilyPanel/selectChildProfile");
         c.UntilHidden("PopUpmanager/FamilyPanel");
 
-        // Gift codes: a used voucher, then one for an account that has a subscription.
+        // Gift codes: an unknown one, a used voucher, then one for an account that has a subscription.
         c.Click("ScreenManager/ProfileButton");
         c.Click("ProfileChangeGameObject/GiftCode");
+        c.Type("LoginPanel/SubscribeCodeEnter/sub", "NOSUCHCODE");
+        c.Click("LoginPanel/SubscribeCodeEnter/SubmitGiftCodebtn");
+        c.UntilShown("LoginPanel/SubscribeCodeEnter/GiftCodeError");
         c.Type("LoginPanel/SubscribeCodeEnter/sub", "KIDS100");
         c.Click("LoginPanel/SubscribeCodeEnter/SubmitGiftCodebtn");
         c.UntilShown("LoginPanel/SubscribeCodeEnter/GiftCodeUsedError");
+        Assert.False(c.Shown("LoginPanel/SubscribeCodeEnter/GiftCodeError"));
         c.Server.GiveSubscription(mobile);
         c.Click("LoginPanel/SubscribeCodeEnter/SubmitGiftCodebtn");
         c.UntilShown("LoginPanel/SubscribeCodeEnter/GiftCodeAlError");

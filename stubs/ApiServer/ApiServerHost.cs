@@ -209,12 +209,12 @@ namespace ApiServer
                     date_added = x.Added.ToString("yyyy-MM-ddTHH:mm:ss"), date_expire = x.Expire.ToString("yyyy-MM-ddTHH:mm:ss"),
                 }),
             }));
-            // Billing is not part of this server: every voucher is refused.
+            // Billing is not part of this server: every voucher is refused; an unknown one is not found.
             Map("GET", "/voucher/get_voucher/{code?}", true, r =>
             {
                 string message = s.Subscribed(r.P) ? "You already have it"
-                    : d.used_vouchers.Contains(r.Arg("code")) ? "This code was used one time before" : "Voucher not found.";
-                return J(new { success = false, message });
+                    : d.used_vouchers.Contains(r.Arg("code")) ? "This code was used one time before" : null;
+                return message == null ? Fail(404, "Voucher not found.") : J(new { success = false, message });
             });
             Map("GET", "/store_operator/8/PC/", false, r => J(new { url = $"{r.Base}/store" }));
             App.MapGet("/store", () => Results.Text("Subscriptions cannot be bought here.", "text/plain; charset=utf-8"));
