@@ -545,9 +545,9 @@ public class ProductPage : MonoBehaviour
                 newFilm.productType = PutproductType;
 
                 string PutfileType = json[i]["file_type"];
-                // A file_type of "2" means MP4; any other value, missing included, is treated as
-                // HLS.
-                newFilm.fileType = (PutfileType == "2") ? FileType.MP4 : FileType.HLS;
+                // A file_type of "2" means MP4 and "3" MP3; any other value, missing included, is
+                // treated as HLS.
+                newFilm.fileType = (PutfileType == "2") ? FileType.MP4 : (PutfileType == "3") ? FileType.MP3 : FileType.HLS;
 
                 newFilm.counter = i;
                 newFilm.isProductRelated = true;
@@ -592,7 +592,7 @@ public class ProductPage : MonoBehaviour
         cartoon.avFileid = avFileID;
         cartoon.faNameString = json[json.Count - 1]["name"];
         string PutfileType = json[json.Count - 1]["file_type"];
-        cartoon.fileType = (PutfileType == "2") ? FileType.MP4 : FileType.HLS;
+        cartoon.fileType = (PutfileType == "2") ? FileType.MP4 : (PutfileType == "3") ? FileType.MP3 : FileType.HLS;
         
         EpisodeP.SetActive(false);
 
@@ -630,7 +630,7 @@ public class ProductPage : MonoBehaviour
                 newFilm.price = price;
 
                 string PutfileType1 = json[i]["file_type"];
-                newFilm.fileType = (PutfileType1 == "2") ? FileType.MP4 : FileType.HLS;
+                newFilm.fileType = (PutfileType1 == "2") ? FileType.MP4 : (PutfileType1 == "3") ? FileType.MP3 : FileType.HLS;
 
                 newFilm.ispInfo = cartoon.ispInfo;
                 seriesEpisode.Add(newFilm);

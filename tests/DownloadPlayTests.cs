@@ -59,6 +59,24 @@ public class DownloadPlayTests
     public void DownloadsListRemovesFilm()
     {
         using var c = new Client();
+        c.Login();
+        // Audio, one quality, played from the list in the song player's music mode. About a second, as
+        // the list shows a download only when its details were saved first.
+        Download(c, "108", "", 500_000);
+        string song = Path.Combine(c.Data, "Cartoons", "1081.mp3");
+        Assert.True(File.Exists(song));
+        c.Click(Listed);
+        c.UntilShown("DetailPage/cartoon/PlayButton");
+        c.Until(() => !c.Shown("ScreenManager/WaitPage"));
+        c.Click("DetailPage/cartoon/PlayButton");
+        c.Click(Stream + "StartPlay");
+        c.Until(() => Playing(c) && c.Shown(Stream + "filmpreview"), what: "the song playing");
+        c.Click("MenuController/DOWNLOAD");
+        c.Click(Listed + "/cancel");
+        c.Click("PopUpmanager/answerBox(Clone)/yes");
+        c.UntilHidden(Listed);
+        Assert.False(File.Exists(song));
+
         Download(c);
         Assert.Equal("ماجراهای خرگوش کوچولو", c.Text(Listed + "/faName"));
         c.Click(Listed + "/cancel");
@@ -75,6 +93,7 @@ public class DownloadPlayTests
     public void PlayDownloadedFilm()
     {
         using var c = new Client();
+        c.Login();
         Download(c);
         c.Click(Listed);
         c.UntilShown("DetailPage/cartoon/PlayButton");
@@ -121,6 +140,7 @@ public class DownloadPlayTests
         Assert.False(c.Shown(Stream + "net"));
         c.Click(Stream + "StartPlay");
         c.Until(() => Playing(c), what: "the song playing");
+        Assert.True(c.Shown(Stream + "filmpreview")); // the music stream keeps its picture
     }
 
     [Fact]
@@ -204,12 +224,11 @@ public class DownloadPlayTests
         c.Until(() => !c.Shown("ScreenManager/WaitPage"), what: "the wait page hidden");
     }
 
-    /// <summary>Title 101 downloaded at its 480 quality and the finished popup answered; the download page is left shown.</summary>
-    static void Download(Client c)
+    /// <summary>A title (101 at its 480 quality) downloaded and the finished popup answered; the download page is left shown.</summary>
+    static void Download(Client c, string id = "101", string nth = "#2", int bytesPerSecond = 50_000_000)
     {
-        c.Login();
-        c.Server.BytesPerSecond = 50_000_000;
-        Choose(c, "101", "#2");
+        c.Server.BytesPerSecond = bytesPerSecond;
+        Choose(c, id, nth);
         c.UntilShown(Finished);
         c.Click(Finished + "/PlayLater");
         c.UntilShown(Listed);
