@@ -120,8 +120,11 @@ public class DownloadPlayTests
         c.Until(() => c.Text(Controls + "Duration") == "00:30" && Playing(c), what: "the time labels");
         c.Click(Controls + "PlayPause");
         Assert.Contains("[sprite 4x1]", c.Show(Controls + "PlayPause")); // Play: paused
+        string paused = c.Text(Controls + "Current");
+        c.Wait(1.1); // the time display's loop ends with the pause
         c.Key("Space");
         Assert.Contains("[sprite 5x1]", c.Show(Controls + "PlayPause")); // Pause: playing
+        c.Until(() => string.CompareOrdinal(c.Text(Controls + "Current"), paused) > 0, what: "the time running on");
         var volume = c.Find(Controls + "Volume").GetComponent<Slider>();
         c.Scroll(Controls + "Volume", 0.4f);
         c.Click(Controls + "MuteUnmute");

@@ -70,7 +70,7 @@ namespace RenderHeads.Media.AVProVideo
         {
             readonly MediaPlayer owner;
             readonly Stopwatch clock = new Stopwatch();
-            bool ready, playing, playRequested, startedRaised;
+            bool ready, playing, playRequested;
             float duration, position, volume = 1;
 
             public Playback(MediaPlayer owner) => this.owner = owner;
@@ -95,7 +95,7 @@ namespace RenderHeads.Media.AVProVideo
             {
                 if (!playing || duration <= 0 || GetCurrentTimeMs() < duration) return;
                 position = duration;
-                playing = startedRaised = false;
+                playing = false;
                 owner.Raise(MediaPlayerEvent.EventType.FinishedPlaying);
             }
 
@@ -106,9 +106,7 @@ namespace RenderHeads.Media.AVProVideo
                 if (duration > 0 && position >= duration) position = 0;
                 playing = true;
                 clock.Restart();
-                if (startedRaised) return;
-                startedRaised = true;
-                // Raised at the next frame, as the player reports its events from its update.
+                // Raised at each start, a resume included, at the next frame, as the player reports its events from its update.
                 EngineHost.Post(() => owner.Raise(MediaPlayerEvent.EventType.Started));
             }
 
@@ -119,11 +117,7 @@ namespace RenderHeads.Media.AVProVideo
                 playing = false;
             }
 
-            public void Stop()
-            {
-                Pause();
-                startedRaised = false;
-            }
+            public void Stop() => Pause();
 
             public bool IsPlaying() => playing;
 
