@@ -65,23 +65,16 @@ public class DownloadPlayTests
         Download(c, "108", "", 500_000);
         string song = Path.Combine(c.Data, "Cartoons", "1081.mp3");
         Assert.True(File.Exists(song));
-        c.Click(Listed);
-        c.UntilShown("DetailPage/cartoon/PlayButton");
-        c.Until(() => !c.Shown("ScreenManager/WaitPage"));
-        c.Click("DetailPage/cartoon/PlayButton");
+        PlayListed(c);
         c.Click(Stream + "StartPlay");
         c.Until(() => Playing(c) && c.Shown(Stream + "filmpreview"), what: "the song playing");
         c.Click("MenuController/DOWNLOAD");
-        c.Click(Listed + "/cancel");
-        c.Click("PopUpmanager/answerBox(Clone)/yes");
-        c.UntilHidden(Listed);
+        RemoveListed(c);
         Assert.False(File.Exists(song));
 
         Download(c);
         Assert.Equal("ماجراهای خرگوش کوچولو", c.Text(Listed + "/faName"));
-        c.Click(Listed + "/cancel");
-        c.Click("PopUpmanager/answerBox(Clone)/yes");
-        c.UntilHidden(Listed);
+        RemoveListed(c);
         Assert.True(c.Shown("DownloadPage/DownloadedFilmCtrl/notfound"));
         Assert.False(File.Exists(Movie(c, "1011")));
         Assert.DoesNotContain("101", PlayerPrefs.GetString("Downloaded"));
@@ -95,10 +88,7 @@ public class DownloadPlayTests
         using var c = new Client();
         c.Login();
         Download(c);
-        c.Click(Listed);
-        c.UntilShown("DetailPage/cartoon/PlayButton");
-        c.Until(() => !c.Shown("ScreenManager/WaitPage"));
-        c.Click("DetailPage/cartoon/PlayButton");
+        PlayListed(c);
         const string player = "VideoPlayer/videoControllerGOPrefab(Clone)";
         c.UntilShown(player + "/VideoPlayButton");
         Assert.Equal("ftyp", Head(c, "1011"));
@@ -235,6 +225,23 @@ public class DownloadPlayTests
         c.UntilShown(Finished);
         c.Click(Finished + "/PlayLater");
         c.UntilShown(Listed);
+    }
+
+    /// <summary>The listed download opened and its Play pressed.</summary>
+    static void PlayListed(Client c)
+    {
+        c.Click(Listed);
+        c.UntilShown("DetailPage/cartoon/PlayButton");
+        c.Until(() => !c.Shown("ScreenManager/WaitPage"));
+        c.Click("DetailPage/cartoon/PlayButton");
+    }
+
+    /// <summary>The listed download removed, the question answered yes.</summary>
+    static void RemoveListed(Client c)
+    {
+        c.Click(Listed + "/cancel");
+        c.Click("PopUpmanager/answerBox(Clone)/yes");
+        c.UntilHidden(Listed);
     }
 
     /// <summary>Download pressed on a title's detail page (the one shown when id is null), then a quality chosen.</summary>
