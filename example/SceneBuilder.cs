@@ -197,13 +197,11 @@ public static class SceneBuilder
             {
                 var t = Add<Toggle>(New(((PageName)i).ToString(), menu.transform, i < show.Length));
                 t.group = group;
-                t.isOn = i == (int)PageName.HOMEPAGE; // the page shown at the start
-                t.interactable = !t.isOn;
                 menu.ToggleList.Add(t);
                 menu.image.Add(t.image);
                 menu.whiteSprite.Add(NewSprite("whiteSprite"));
                 menu.selectSprite.Add(NewSprite("selectSprite"));
-                t.image.sprite = t.isOn ? menu.selectSprite[i] : menu.whiteSprite[i];
+                t.image.sprite = menu.whiteSprite[i];
                 if (i < show.Length) UnityEventTools.AddPersistentListener(t.onValueChanged, show[i]);
             }
 
@@ -273,7 +271,8 @@ public static class SceneBuilder
                 dc.downloadPanel, dc.queuefilmPanel, dc.downloadingSign, detail.Comments, detail.Related, detail.playTrailerButton,
                 support.offline, search.nothingFound, sm.collectionManageerInstance.nullFilmLock, profile.listLock.nullFilmLock,
                 song.net.gameObject, song.ControlsPanel.gameObject, row.filmRow3.gameObject, row.filmRow4.gameObject, row.filmRow5.gameObject);
-            ps.HomePage.transform.SetAsLastSibling(); // the front page at the start
+            // Once the scene has started, the home page opens as the program opens it: by its toggle.
+            EngineHost.Post(() => menu.enableToggleFromCode(PageName.HOMEPAGE));
         }
 
         CartoonPrefab Card(string name, Transform parent, bool active = true)

@@ -65,6 +65,8 @@ public class BrowseTests
 
         c.Click(Card(c, Rabbit)); // nothing saved for 101
         c.UntilShown("PopUpmanager/AllError");
+        c.UntilHidden("DetailPage"); // back to the home page
+        Assert.False(c.Shown("ScreenManager/WaitPage"));
         c.Click("PopUpmanager/AllError/Close");
 
         Open(c, Train);

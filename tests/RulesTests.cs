@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UPersian.Components;
@@ -124,17 +125,18 @@ public class RulesTests
     {
         using var c = new Client();
         var ps = PageStack.instance;
-        c.Click("MenuController/CATEGORY");
-        c.Click("MenuController/HOMEPAGE");
+        var home = ps.MenuController.ToggleList[(int)PageName.HOMEPAGE]; // opened by its toggle at the start
+        Assert.True(home.isOn && !home.interactable && c.Shown("inputSearchGameObject"));
         c.Click("HomePage/parent/CartoonRow(Clone)/filmRow5/filmPrefab5(Clone)");
         c.Until(() => ps.currentPage == PageName.DETAIL && c.Text("DetailPage/title") != "");
         c.Click("DetailPage/cartoon"); // same page, same id: nothing pushed
-        c.Click("PageStack/OnBackClicked");
-        Assert.Equal(PageName.HOMEPAGE, ps.currentPage);
-        Assert.False(c.Shown("DetailPage"));
-        c.Click("PageStack/OnBackClicked");
-        Assert.Equal(PageName.CATEGORY, ps.currentPage);
-        Assert.True(c.Shown("FilmCatrgotyPage"));
+        for (int i = 0; i < 2; i++) // the second back ends the history and leaves the home page
+        {
+            c.Click("PageStack/OnBackClicked");
+            Assert.Equal(PageName.HOMEPAGE, ps.currentPage);
+            Assert.False(c.Shown("DetailPage"));
+            Assert.Equal(ps.HomePage.transform, ps.transform.Cast<Transform>().Last(t => t.gameObject.activeSelf));
+        }
     }
 
     [Fact]
