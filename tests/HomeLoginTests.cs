@@ -14,7 +14,7 @@ public class HomeLoginTests
         c.Find(path)?.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf) ?? 0;
 
     /// <summary>The page in front: the last active object under PageStack.</summary>
-    static string Front(Client c) =>
+    internal static string Front(Client c) =>
         c.Find("PageStack").transform.Cast<Transform>().Last(t => t.gameObject.activeSelf).name;
 
     static string SavedToken(Client c)

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UPersian.Components;
@@ -135,7 +134,7 @@ public class RulesTests
             c.Click("PageStack/OnBackClicked");
             Assert.Equal(PageName.HOMEPAGE, ps.currentPage);
             Assert.False(c.Shown("DetailPage"));
-            Assert.Equal(ps.HomePage.transform, ps.transform.Cast<Transform>().Last(t => t.gameObject.activeSelf));
+            Assert.Equal("HomePage", HomeLoginTests.Front(c));
         }
     }
 
