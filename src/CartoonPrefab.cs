@@ -75,8 +75,8 @@ public class CartoonPrefab : MonoBehaviour
             }
             image.GetComponent<Image>().sprite = null;
 
-            texture2d = null;
             Destroy(texture2d);
+            texture2d = null;
         }
     }
     /// <summary>
@@ -151,6 +151,8 @@ public class CartoonPrefab : MonoBehaviour
             // Pivot (0,0) puts the sprite origin at its bottom-left corner.
             sprite = Sprite.Create(texture2d, new Rect(0, 0, texture2d.width, texture2d.height), new Vector2(0, 0));
         }
+        else
+            Destroy(texture2d);
         return sprite;
     }
 
@@ -248,7 +250,8 @@ public class CartoonPrefab : MonoBehaviour
         else if (buttonCount == 1)
         {
             //soon
-            ComingSoon.SetActive(true);
+            if (ComingSoon != null)
+                ComingSoon.SetActive(true);
             DownloadButton.gameObject.SetActive(false);
             PlayButton.gameObject.SetActive(false);
         }else 
@@ -291,9 +294,8 @@ public class CartoonPrefab : MonoBehaviour
     {
         if (flag == 1) /*from_profile*/
         {
-            // These locals hide the avatar fields, so flag 1 leaves the fields unchanged.
-            string avatar = json["avatar"];
-            string feature_avatar = json["feature_avatar"];
+            avatar = json["avatar"];
+            feature_avatar = json["feature_avatar"];
             faNameString = json["faName"];
             EnNameStrting = json["enName"];
             id = json["id"];
@@ -341,9 +343,8 @@ public class CartoonPrefab : MonoBehaviour
         avFileid = film2.avFileid;
         if (film2.description != null && description != null)
         {
-            // This copies the Text component reference itself, so both cards then share film2's
-            // component; it is not a text copy.
-            description = film2.description;
+            // The text is copied; each card keeps its own component.
+            description.text = film2.description.text;
         }
         productType = film2.productType;
         fileType = film2.fileType;

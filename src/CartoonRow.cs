@@ -47,6 +47,7 @@ public class CartoonRow : MonoBehaviour
             film.UnSetImage();
             Destroy(film.gameObject);
         }
+        films.Clear();
     }
 
     /// <summary>

@@ -176,6 +176,8 @@ public class CommentsManager : MonoBehaviour
         Sprite sprite = null;
         if (img.LoadImage(file))
             sprite = Sprite.Create(img, new Rect(0, 0, img.width, img.height), Vector2.zero);
+        else
+            Destroy(img);
         return sprite;
     }
 

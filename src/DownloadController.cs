@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using SimpleJSON;
@@ -75,7 +76,7 @@ public class DownloadController : MonoBehaviour
     void Start()
     {
         // Replaces the shared queue, so any job enqueued before Start runs is dropped.
-        jobs = new Queue<Action>();
+        jobs = new ConcurrentQueue<Action>();
     }
 
     public void refresh()
@@ -170,6 +171,7 @@ public class DownloadController : MonoBehaviour
                     // run, and the wait page stays up.
                     if (text == "[]")
                     {
+                        ScreenManager.instance.ShowWaitPage(false);
                         PopUpmanager.instance.downloadLinkReadyError.SetActive(true);
                     }
                     else if (encoded.Count > 0)
@@ -227,6 +229,7 @@ public class DownloadController : MonoBehaviour
                     p.sizeInBytes = (ulong)size;
                     p.url = path;
                     p.cartoon1 = cartoon1;
+                    qList.Add(p);
 
                     p.SelectQuality();
                     UtilityClass.Log(quality);
@@ -238,12 +241,14 @@ public class DownloadController : MonoBehaviour
 
         }
 
-        // Entries from earlier popups are only hidden. They stay in qList, which grows with each
-        // popup.
+        // Entries from earlier popups, the one picked by the remembered quality included, are
+        // hidden and destroyed.
         foreach (var item in qList)
         {
             item.gameObject.SetActive(false);
+            Destroy(item.gameObject);
         }
+        qList.Clear();
 
 
         if (json.Count > 0)
@@ -480,8 +485,8 @@ public class DownloadController : MonoBehaviour
     {
 
         // Runs every pending job each frame, including jobs that enqueue others during the drain.
-        while (jobs.Count > 0)
-            jobs.Dequeue()?.Invoke();
+        while (jobs.TryDequeue(out var job))
+            job?.Invoke();
 
         time += Time.deltaTime;
         // Pushes cached progress to the UI at most once per whole second: at Time.time 3.4 the
@@ -501,7 +506,7 @@ public class DownloadController : MonoBehaviour
     public void SaveItemInfo(string str)
     {
         // FileMode.Create overwrites any earlier details saved for this cartoon.
-        using (FileStream fs = new FileStream($"{Application.persistentDataPath}\\{cartoon.id}.json", FileMode.Create))
+        using (FileStream fs = new FileStream(Path.Combine(Application.persistentDataPath, cartoon.id + ".json"), FileMode.Create))
         {
             using (StreamWriter wr = new StreamWriter(fs))
             {
@@ -542,7 +547,7 @@ public class DownloadController : MonoBehaviour
 
             string downloadedList = PlayerPrefs.GetString("Downloaded", "");
             // "Downloaded" holds cartoon ids separated by spaces, newest first, each added once.
-            if (!downloadedList.Contains(cartoon.id))
+            if (Array.IndexOf(downloadedList.Split(' '), cartoon.id) < 0)
             {
                 PlayerPrefs.SetString("Downloaded", cartoon.id + " " + downloadedList);
             }
@@ -674,9 +679,10 @@ public class DownloadController : MonoBehaviour
     /// <summary>
     /// Callbacks from DownloadManager only enqueue work here; Update drains the queue, so UI
     /// objects and shared fields are changed inside Update whatever thread raised the event. The
-    /// field is static, so every DownloadController shares one queue.
+    /// field is static, so every DownloadController shares one queue, and a concurrent one, as
+    /// worker threads add to it while Update takes from it.
     /// </summary>
-    static Queue<Action> jobs = new Queue<Action>();
+    static ConcurrentQueue<Action> jobs = new ConcurrentQueue<Action>();
     /// <summary>
     /// Only caches values; UpdateEverySecond copies them to the widgets, which keeps UI writes to
     /// one per second.

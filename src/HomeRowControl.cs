@@ -136,6 +136,8 @@ public class HomeRowControl : MonoBehaviour
                     {
                         UtilityClass.Log(title + rowType + " " + rowMode);
                         CartoonRow newRow = Instantiate(rowPrefab, parent.transform);
+                        // Tracked at once, so refresh removes it even if its products never come.
+                        filmRows.Add(newRow);
                         string add1 = tmpNode[i]["url_data"];
                         newRow.title.text = title;
                         getRowData(add1, (TextoutputResult) =>
@@ -161,6 +163,12 @@ public class HomeRowControl : MonoBehaviour
         {
             UtilityClass.Log(error);
             PopUpmanager.instance.AllError.SetActive(true);
+            // The more button asks for the same page again.
+            n--;
+            MoreCartoonsLoading.SetActive(false);
+            MoreCartoonsSorry.SetActive(true);
+            MoreCartoonsButton.SetActive(true);
+            MoreCartoonsPanel.SetActive(true);
         });
     }
 
@@ -177,8 +185,8 @@ public class HomeRowControl : MonoBehaviour
 
     /// <summary>
     /// Fills a row from its JSON. Mode 4 also uses banner.bg_img, and modes 3 and 5 use no
-    /// background. A row with an empty products array, other than mode 1, is destroyed and never
-    /// added to filmRows.
+    /// background. A row with an empty products array, other than mode 1, is destroyed and not
+    /// added to filmRows here (a custom_user row is added when it is created).
     /// </summary>
     public void setRowData(JSONNode json, CartoonRow newRow)
     {
@@ -215,8 +223,8 @@ public class HomeRowControl : MonoBehaviour
             if (s != null)
             {
                 s.removeFilms();
+                Destroy(s.gameObject);
             }
-            Destroy(s.gameObject);
         }
         filmRows = new List<CartoonRow>();
         ScreenManager.instance.ForgetExtraData();

@@ -168,6 +168,9 @@ public class ListPage : MonoBehaviour
         }, (error) =>
         {
             UtilityClass.Log(error);
+            ScreenManager.instance.ShowWaitPage(false);
+            noInternet.SetActive(true);
+            button.SetActive(false);
         });
     }
 
@@ -188,6 +191,8 @@ public class ListPage : MonoBehaviour
         }, (error) =>
         {
             UtilityClass.Log(error);
+            ScreenManager.instance.ShowWaitPage(false);
+            noInternet.SetActive(true);
         });
     }
 
@@ -220,6 +225,8 @@ public class ListPage : MonoBehaviour
             }, (error) =>
             {
                 UtilityClass.Log(error);
+                ScreenManager.instance.ShowWaitPage(false);
+                noInternet.SetActive(true);
             });
         },
         (err) =>
@@ -250,6 +257,8 @@ public class ListPage : MonoBehaviour
             }, (error) =>
             {
                 UtilityClass.Log(error);
+                ScreenManager.instance.ShowWaitPage(false);
+                noInternet.SetActive(true);
             });
         },
        (err) =>

@@ -193,6 +193,8 @@ public class LoginManager : MonoBehaviour
         }, (err) =>
         {
             UtilityClass.Log(err);
+            loginbtn.interactable = true;
+            PopUpmanager.instance.AllError.SetActive(true);
         });
     }
 
@@ -232,7 +234,8 @@ public class LoginManager : MonoBehaviour
                     {
                         FamilyPanel.SetActive(true);                       
                         JSONNode tmpNode = JSONNode.Parse(s);
-                        kidCount = tmpNode.Count;
+                        kidCount = 0;
+                        totalkids = tmpNode.Count;
                         for (int i = tmpNode.Count - 1; i >= 0; i--)
                         {
                             setAvatarInList(tmpNode[i]);
@@ -240,6 +243,7 @@ public class LoginManager : MonoBehaviour
                     },(GetFailed)=>
                     {
                         FamilyPanel.SetActive(false);
+                        ScreenManager.instance.ShowWaitPage(false);
                         UtilityClass.Log("error on get" + GetFailed.ToString());
                     });
             }
@@ -261,6 +265,9 @@ public class LoginManager : MonoBehaviour
         (err) =>
         {
             UtilityClass.Log(err);
+            validbtn.interactable = true;
+            isValidated = false;
+            PopUpmanager.instance.AllError.SetActive(true);
         });
     }
 
@@ -464,8 +471,8 @@ public class LoginManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Adds a child button. kidCount is raised for each loaded avatar on top of the count already
-    /// set from the list size, and the wait page closes once kidCount reaches totalkids.
+    /// Adds a child button. kidCount is raised for each avatar loaded or failed, and the wait page
+    /// closes once kidCount reaches totalkids, the list size.
     /// </summary>
     public void setAvatarInList(JSONNode json)
     {
@@ -484,6 +491,9 @@ public class LoginManager : MonoBehaviour
         }, (err) => {
             UtilityClass.Log(fileaddress);
             UtilityClass.Log(err);
+            kidCount++;
+            if (totalkids <= kidCount)
+                ScreenManager.instance.ShowWaitPage(false);
          });
 
         TextEx.SetText(tmp.username, name);
@@ -509,9 +519,16 @@ public class LoginManager : MonoBehaviour
             {
                 UserLoginProccess(tmpNode);
             }
+            else
+            {
+                ScreenManager.instance.ShowWaitPage(false);
+                PopUpmanager.instance.AllError.SetActive(true);
+            }
         }, (err) =>
         {
             UtilityClass.Log(err);
+            ScreenManager.instance.ShowWaitPage(false);
+            PopUpmanager.instance.AllError.SetActive(true);
         });
     }
 }

@@ -74,6 +74,7 @@ public class MenuButton : MonoBehaviour {
         spriteState.disabledSprite = (NotSelected);
         spriteState.highlightedSprite = (hover);
         spriteState.pressedSprite = (Selected);
+        button.spriteState = spriteState;
     }
     // Update is called once per frame
     void Update()

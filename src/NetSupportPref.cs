@@ -62,6 +62,8 @@ public class NetSupportPref : MonoBehaviour
             h = texture2D.height;
             sprite = Sprite.Create(texture2D, new Rect(0, 0, texture2D.width, texture2D.height), new Vector2(0, 0));
         }
+        else
+            Destroy(texture2D);
         return sprite;
     }
 

@@ -27,7 +27,7 @@ public class NetworkManager : MonoBehaviour
     public static string HASPASSWORD = "https://api.kidsvideo.example/check-exist-password";
     public static string SAVEAGE = "https://api.kidsvideo.example/user/user_limit_age/";
     public static string CHECLPASS = "https://api.kidsvideo.example/check-password/";
-    public static string STOREOPERATOR = "http://api.kidsvideo.example/store_operator/8/PC/";
+    public static string STOREOPERATOR = "https://api.kidsvideo.example/store_operator/8/PC/";
     public static string LISTCATEGORY = "https://api.kidsvideo.example/listproducts/";
     public static string ALLCATEGORY= "https://api.kidsvideo.example//category/8/69";
     public static string FILMWATCH = "https://api.kidsvideo.example/logger/avfile_audit/av/";
@@ -337,15 +337,16 @@ public class NetworkManager : MonoBehaviour
 
 		yield return req.SendWebRequest();
         
-		// A reply of any status is passed on and written to the cache path. Only transport errors
-		// go to onFaild.
+		// A reply of any status is passed on, but only a successful one is written to the cache
+		// path. Only transport errors go to onFaild.
 		if (!req.isNetworkError)
 		{
             // The callback runs before the save, so an exception thrown inside it skips the
             // caching.
             onComplete(req.downloadHandler.data);
             var path = UtilityClass.GetFilePath(url);
-            saveImage(path, req.downloadHandler.data);
+            if (!req.isHttpError)
+                saveImage(path, req.downloadHandler.data);
         }
 		else
 		{
@@ -373,7 +374,7 @@ public class NetworkManager : MonoBehaviour
 			else
 			{
                 UtilityClass.Log(url + "Success");
-				var _= DownloadHandlerTexture.GetContent (uwr);
+				Destroy(DownloadHandlerTexture.GetContent (uwr));
 				byte[] imageBytes = uwr.downloadHandler.data;
                
 				saveImage(savePath, imageBytes);

@@ -190,8 +190,8 @@ public class PlayerControl : MonoBehaviour
 
     /// <summary>
     /// The film's record is found under film.id when film.id occurs in "BuiltIn" or "Downloaded".
-    /// These are substring tests. This avFileid is then cut from the record before the error is
-    /// shown and the page goes back.
+    /// These are substring tests. This avFileid, as a whole entry, is then cut from the record
+    /// before the error is shown and the page goes back.
     /// </summary>
     public void FilmNotFoundHandler(CartoonPrefab film) 
     {
@@ -208,7 +208,7 @@ public class PlayerControl : MonoBehaviour
         }
         if (!oldrecords.IsNullOrEmpty()&&oldrecords.Contains(film.avFileid))
         {
-           var newRecords= oldrecords.Replace(film.avFileid,"");
+           var newRecords= (" " + oldrecords + " ").Replace(" " + film.avFileid + " ", " ");
             PlayerPrefs.SetString(film.id, newRecords);
 
         }

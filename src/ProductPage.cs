@@ -126,9 +126,9 @@ public class ProductPage : MonoBehaviour
             string id = PageStack.instance.detailID;
             // A saved file is tried before the bundled resource of the same id; only when both are
             // missing is the error popup shown and the page closed.
-            if (System.IO.File.Exists(Application.persistentDataPath + "\\" + id + ".json"))
+            if (System.IO.File.Exists(System.IO.Path.Combine(Application.persistentDataPath, id + ".json")))
             {
-                System.IO.StreamReader file = new System.IO.StreamReader(Application.persistentDataPath + "\\" + id + ".json");
+                System.IO.StreamReader file = new System.IO.StreamReader(System.IO.Path.Combine(Application.persistentDataPath, id + ".json"));
                 // Each line of the saved file is parsed and applied on its own, so a file with
                 // several lines rebuilds the header and episodes once per line and the last line
                 // wins.
@@ -355,6 +355,8 @@ public class ProductPage : MonoBehaviour
             }, (err) =>
             {
                 UtilityClass.Log(err);
+                // A failed image still counts towards the two the page waits for.
+                getBGfile?.Invoke(new byte[0]);
             });
 
             NetworkManager.instance.GetFileByID(avatarPath, cartoon.id,
@@ -365,6 +367,7 @@ public class ProductPage : MonoBehaviour
             }, (err) =>
             {
                 UtilityClass.Log(err);
+                getImagefile?.Invoke(new byte[0]);
             });
         }
     }
@@ -398,17 +401,16 @@ public class ProductPage : MonoBehaviour
         if (sprite != null)
         {
             image.GetComponent<Image>().sprite = sprite;
-            if (ForCPrefab)
+        }
+        if (ForCPrefab)
+        {
+            CartoonPrefabImageCount++;
+            // The count reaches 2 once the icon and the background have both arrived, decoded or
+            // not, so the wait page, overview, comments and related titles follow. It runs again
+            // only once the count is reset in RefreshAndSetData.
+            if (CartoonPrefabImageCount == 2)
             {
-                CartoonPrefabImageCount++;
-                // The count reaches 2 only after the icon and the background have both decoded; a
-                // failed image means this never fires, and the wait page, overview, comments and
-                // related titles never follow. It runs again only once the count is reset in
-                // RefreshAndSetData.
-                if (CartoonPrefabImageCount == 2)
-                {
-                    OnCartoonPrefabDownloaded(cartoon);
-                }
+                OnCartoonPrefabDownloaded(cartoon);
             }
         }
     }
@@ -424,6 +426,8 @@ public class ProductPage : MonoBehaviour
             // A pivot of Vector2.zero anchors the sprite at its bottom-left corner.
             sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), Vector2.zero);
         }
+        else
+            Destroy(texture);
         return sprite;
     }
 
@@ -482,6 +486,7 @@ public class ProductPage : MonoBehaviour
             return;
         }
         promoPanel.SetActive(true);
+        string id = PageStack.instance.detailID;
         // At most four promos are handled, and promoImages must hold at least that many entries or
         // as many as the promotions, whichever is smaller, or indexing throws.
         for (int i = 0; i < promotions.Count && i < 4; i++)
@@ -496,7 +501,9 @@ public class ProductPage : MonoBehaviour
                     Image temp = promoImages[i];
                     NetworkManager.instance.GetFile(promoImagePath,(file) =>
                     {
-                        SetImage(file, temp);
+                        // A reply for a title the user has left is dropped.
+                        if (PageStack.instance.detailID == id)
+                            SetImage(file, temp);
                     }, (err) =>
                     {
                         UtilityClass.Log(err);
@@ -527,7 +534,9 @@ public class ProductPage : MonoBehaviour
         NetworkManager.instance.Get(url,
         (text) =>
         {
-
+            // A reply for a title the user has left is dropped.
+            if (PageStack.instance.detailID != id)
+                return;
             Related.SetActive(true);
             JSONNode json = JSON.Parse(text);
             UtilityClass.Log("dddd"+text);
@@ -579,10 +588,13 @@ public class ProductPage : MonoBehaviour
         {
             film.gameObject.SetActive(false);
         }
-        // With no files the main button is put in Error mode and no episode list is built.
+        // With no files the main button is put in Error mode, the previous title's played time and
+        // episode list are hidden, and no episode list is built.
         if (json.Count == 0)
         {
             cartoon.SetButtons(CartoonPrefab.cartoonMode.Error, isOffline);
+            PlayedText.gameObject.SetActive(false);
+            EpisodeP.SetActive(false);
             return;
         }
 

@@ -99,7 +99,6 @@ public class SongPlayer : MonoBehaviour
 
         TargetDisplay = targetDisplay;
 
-        Volume.onValueChanged.AddListener(OnVolumeChanged);
         // Sorts ascending by Minimum, since OnVolumeChanged treats each entry as the start of a
         // band that ends at the next entry's Minimum.
         Array.Sort(Volumes, (v1, v2) => v1.Minimum > v2.Minimum ? 1 : v1.Minimum == v2.Minimum ? 0 : -1);
@@ -180,6 +179,12 @@ public class SongPlayer : MonoBehaviour
             if (current.Minimum <= volume && next > volume)
                 MuteUnmute.sprite = current.Sprite;
         }
+    }
+
+    private void OnEnable()
+    {
+        // Added on every enable, as OnDisable removes it.
+        Volume.onValueChanged.AddListener(OnVolumeChanged);
     }
 
     private void OnDisable()
@@ -357,10 +362,10 @@ public class SongPlayer : MonoBehaviour
         private string PrettyTimeFormat(TimeSpan time)
     {
        
-        // Anything up to and including one hour shows as mm:ss, so exactly 60:00 never shows an
-        // hour field.
+        // Anything up to and including one hour shows as mm:ss, so exactly one hour shows as 60:00
+        // with no hour field.
         if (time.TotalHours <= 1)
-            return string.Format(MinutesFormat, time.Minutes, time.Seconds);
+            return string.Format(MinutesFormat, (int)time.TotalMinutes, time.Seconds);
         return string.Format(HoursFormat, time.Hours, time.Minutes, time.Seconds);
     }
 

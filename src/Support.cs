@@ -45,6 +45,7 @@ public class Support : MonoBehaviour
     {
         network.SetActive(true);
         offline.SetActive(false);
+        isOffline = false;
         var webGet = new HtmlWeb();
         try
         {
@@ -53,6 +54,7 @@ public class Support : MonoBehaviour
             // HtmlWeb.Load blocks the calling thread until the page arrives.
             var document = webGet.Load(url);
             document.OptionFixNestedTags = true;
+            document.OptionEmptyCollection = true;
 
             if ( document.DocumentNode != null)
             {
@@ -63,7 +65,7 @@ public class Support : MonoBehaviour
                     var child = bodyNode.SelectSingleNode("//*[@id=\"description\"]");
 
                     // XPath starting with // searches the whole document, not just the body.
-                    // SelectNodes returns null when nothing matches, and Count would then throw.
+                    // SelectNodes returns an empty collection when nothing matches.
                     var DescriptionNodes = bodyNode.SelectNodes("//ul/li");
                     var count = DescriptionNodes.Count;
                     int i = 0;

@@ -202,7 +202,7 @@ public class UtilityClass : MonoBehaviour
 
     public static string SizeSuffix(long value, int decimalPlaces = 1)
     {
-        if (value < 0) { return "-" + SizeSuffix(-value, 1); }
+        if (value < 0) { return "-" + SizeSuffix(-value, decimalPlaces); }
 
         int i = 0;
         decimal dValue = (decimal)value;

@@ -217,10 +217,10 @@ public class builtInFilmsControl : MonoBehaviour
             string film = curfilms[i];
             if (!BIFilms.Contains(film))
             {
-                if (File.Exists(Application.persistentDataPath + "\\" + film + ".json"))//check the file is in the folder
+                if (File.Exists(Path.Combine(Application.persistentDataPath, film + ".json")))//check the file is in the folder
                 {
 
-                    using (StreamReader r = new StreamReader(Application.persistentDataPath + "\\" + film + ".json"))
+                    using (StreamReader r = new StreamReader(Path.Combine(Application.persistentDataPath, film + ".json")))
                     {
                         while (!r.EndOfStream)
                         {
@@ -302,18 +302,17 @@ public class builtInFilmsControl : MonoBehaviour
         answer.ShowPopUpQuestion(question, (str) =>
         {
             string downloaded = PlayerPrefs.GetString("Downloaded", "");
-            string allwatch = null;
+            string allwatch = "";
             if (downloaded.Contains(film.id))
             {
                 UtilityClass.Log(downloaded);
-                // Replace removes every place the id appears as a substring, including inside
-                // other ids.
-                string afterDeleting = downloaded.Replace(film.id, "");
+                // Only the whole id is removed, not the same digits inside other ids.
+                string afterDeleting = (" " + downloaded + " ").Replace(" " + film.id + " ", " ");
                 PlayerPrefs.SetString("Downloaded", afterDeleting);
                 allwatch = PlayerPrefs.GetString(film.id, "");
             }
-            // If the film was not in the Downloaded list, allwatch stays null and the Split below
-            // throws.
+            // If the film was not in the Downloaded list, allwatch stays empty and no file is
+            // deleted.
             if (!allwatch.IsNullOrEmpty())
             {
                 UtilityClass.Log(allwatch);

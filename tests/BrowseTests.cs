@@ -30,6 +30,13 @@ public class BrowseTests
 
     static Profile User(Client c) => c.Server.ProfileOf(NetworkManager.token);
 
+    /// <summary>A list page's request failed: the notice shows and the wait page is gone.</summary>
+    static void Failed(Client c, string page)
+    {
+        c.UntilShown(page + "/noInternet");
+        c.UntilHidden("ScreenManager/WaitPage");
+    }
+
     [Fact]
     public void DetailPageShowsHeaderEpisodesPromosCommentsAndRelated()
     {
@@ -42,7 +49,13 @@ public class BrowseTests
         Assert.NotEmpty(c.Text("DetailPage/Description/description1"));
         Assert.False(c.Shown("DetailPage/Overview/playTrailerButton"));
 
+        // A header image the server no longer has: the page loads all the same, and the error reply
+        // is not cached as the image.
+        const string gone = "p102_feature_xhdpi.png";
+        lock (c.Server) c.Server.MissingImages.Add(gone);
         Open(c, Forest);
+        Assert.DoesNotContain("[sprite", c.Show("DetailPage/BG"));
+        Assert.False(File.Exists(UtilityClass.GetFilePath(c.Api.Address + "/media/img/" + gone)));
         Assert.False(c.Shown("DetailPage/EpisodeP"));
         c.Until(() => Count(c, "DetailPage/Overview/promoPanel", "promoImages [sprite") == 2, what: "two promos");
         Assert.True(c.Shown("DetailPage/Overview/playTrailerButton"));
@@ -57,7 +70,7 @@ public class BrowseTests
         using var c = new Client();
         using (var http = new HttpClient())
         {
-            File.WriteAllText(c.Data + "\\103.json", http.GetStringAsync(c.Api.Address + "/api/v3/product/103").Result);
+            File.WriteAllText(Path.Combine(c.Data, "103.json"), http.GetStringAsync(c.Api.Address + "/api/v3/product/103").Result);
             Directory.CreateDirectory(Path.Combine(c.Data, "data", "logo"));
             File.WriteAllBytes(Path.Combine(c.Data, "data", "logo", "103.png"), http.GetByteArrayAsync(c.Api.Address + "/media/img/x.png").Result);
         }
@@ -137,6 +150,10 @@ public class BrowseTests
             Assert.Equal((score, text), (last.score, last.text));
         }
         Send("meh", "خیلی قشنگ بود", 3, " نظر شما به زودی نمایش داده می شود");
+        // The picked rate's button highlights with its selected sprite, the others with their hover one.
+        MenuButton Rate(string name) => c.Find("DetailPage/Comments/" + name).GetComponent<MenuButton>();
+        Assert.Equal(Rate("meh").selected, Rate("meh").button.spriteState.highlightedSprite);
+        Assert.Equal(Rate("love").Hover, Rate("love").button.spriteState.highlightedSprite);
         Send("hate", "", 1, "امتیاز شما ثبت شد");
         Send("love", "", 5, "امتیاز شما ثبت شد");
     }
@@ -146,6 +163,12 @@ public class BrowseTests
     {
         using var c = new Client();
         const string grid = "FilmCatrgotyPage/Vlayout";
+        string all = NetworkManager.ALLCATEGORY, list = NetworkManager.LISTCATEGORY;
+        NetworkManager.ALLCATEGORY = Client.Unreachable(all);
+        c.Click("MenuController/CATEGORY");
+        Failed(c, "FilmCatrgotyPage");
+        NetworkManager.ALLCATEGORY = all;
+        c.Click("MenuController/HOMEPAGE");
         c.Click("MenuController/CATEGORY");
         c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 20, what: "the first 20 of all");
         Assert.Equal(5, Count(c, "FilmCatrgotyPage/listNameHlayout", "CategoryListNamePref(Clone)"));
@@ -153,6 +176,10 @@ public class BrowseTests
         c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 22, what: "the rest");
         Assert.False(c.Shown(grid + "/button"));
 
+        NetworkManager.LISTCATEGORY = Client.Unreachable(list);
+        c.Click("FilmCatrgotyPage/listNameHlayout/CategoryListNamePref(Clone)#2");
+        Failed(c, "FilmCatrgotyPage");
+        NetworkManager.LISTCATEGORY = list;
         c.Click("FilmCatrgotyPage/listNameHlayout/CategoryListNamePref(Clone)#2");
         c.Until(() => Count(c, grid, "CartoonPrefab(Clone)") == 3, what: "category 3");
 
@@ -232,6 +259,14 @@ public class BrowseTests
     {
         using var c = new Client();
         c.Login();
+        string watched = NetworkManager.WATCHEDPRODUCT, liked = NetworkManager.FAVEPRODUCT;
+        (NetworkManager.WATCHEDPRODUCT, NetworkManager.FAVEPRODUCT) = (Client.Unreachable(watched), Client.Unreachable(liked));
+        c.Click("MenuController/WATCHED");
+        Failed(c, "seenFilmObject");
+        c.Click("MenuController/BOOKMARK");
+        Failed(c, "likedFilmObject");
+        (NetworkManager.WATCHEDPRODUCT, NetworkManager.FAVEPRODUCT) = (watched, liked);
+
         RequestSendManager.sendWatched("1011", 12);
         c.Until(() => User(c).Watched.Contains(101), what: "the watch report");
         c.Click("MenuController/WATCHED");

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ApiServer;
 using UnityEngine;
 using Xunit;
@@ -14,8 +15,7 @@ public sealed class Client : IDisposable
 {
     public readonly ApiServerHost Api = ApiServerHost.Start("http://127.0.0.1:0");
     public ApiState Server => Api.State;
-    // The scripts write some files beside persistentDataPath, so the data folder sits inside a
-    // folder of the test's own.
+    // The data folder sits inside a folder of the test's own.
     readonly string root = Path.Combine(Path.GetTempPath(), "kidsvideo-" + Guid.NewGuid().ToString("N"));
     public string Data => Path.Combine(root, "data");
     public readonly List<string> Output = new List<string>();
@@ -52,6 +52,10 @@ public sealed class Client : IDisposable
     public void Leave(string path) => Act(UserInput.Leave(path), "cannot leave " + path);
     void Act(bool done, string why) { Assert.True(done, why); UserInput.Wait(0); }
     public bool Printed(string text) { lock (Output) return Output.Any(l => l.Contains(text)); }
+
+    /// <summary>The address on a port where nothing listens, so a request to it fails on the network; the
+    /// next scene built points it at its server again.</summary>
+    public static string Unreachable(string address) => Regex.Replace(address, "^https?://[^/]+", "http://localhost:1");
 
     /// <summary>The original text `show` prints for the object at path.</summary>
     public string Text(string path)

@@ -22,6 +22,7 @@ public class DownloadPlayTests
     {
         using var c = new Client();
         c.Login();
+        PlayerPrefs.SetString("Downloaded", "1012 "); // an id holding 101's digits, downloaded earlier
         c.Server.BytesPerSecond = 300_000;
         Detail(c, "101");
         c.Click("DetailPage/cartoon/DownloadButton");
@@ -42,11 +43,11 @@ public class DownloadPlayTests
         c.Click(Panel + "playButton");
 
         c.UntilShown(Finished);
-        Assert.Equal("101 ", PlayerPrefs.GetString("Downloaded"));
+        Assert.Equal("101 1012 ", PlayerPrefs.GetString("Downloaded"));
         Assert.Equal(" 1011", PlayerPrefs.GetString("101"));
         Assert.Equal("moov", Head(c, "1011"));
         Assert.Equal(Size480, new FileInfo(Movie(c, "1011")).Length);
-        Assert.Contains("\"Little Rabbit Adventures\"", File.ReadAllText(c.Data + "\\101.json"));
+        Assert.Contains("\"Little Rabbit Adventures\"", File.ReadAllText(Path.Combine(c.Data, "101.json")));
         c.Until(() => File.Exists(Path.Combine(c.Data, "data", "logo", "101.png"))
             && File.Exists(Path.Combine(c.Data, "data", "feature", "101.png"))
             && c.Server.Reports.Contains(new Report("finish", "1011", 0)), what: "images and the finish report");
@@ -74,10 +75,11 @@ public class DownloadPlayTests
 
         Download(c);
         Assert.Equal("ماجراهای خرگوش کوچولو", c.Text(Listed + "/faName"));
+        PlayerPrefs.SetString("Downloaded", PlayerPrefs.GetString("Downloaded") + "1010 "); // holds 101's digits
         RemoveListed(c);
         Assert.True(c.Shown("DownloadPage/DownloadedFilmCtrl/notfound"));
         Assert.False(File.Exists(Movie(c, "1011")));
-        Assert.DoesNotContain("101", PlayerPrefs.GetString("Downloaded"));
+        Assert.Equal("1010", PlayerPrefs.GetString("Downloaded").Trim());
         Assert.Equal("", PlayerPrefs.GetString("101"));
         Assert.Equal("", PlayerPrefs.GetString("q1011"));
     }
@@ -180,6 +182,11 @@ public class DownloadPlayTests
         c.UntilShown(Finished);
         Assert.False(c.Shown("PopUpmanager/qualityPopup"));
         Assert.Equal(Size480, new FileInfo(Movie(c, "1011")).Length);
+
+        // The next title's popup holds only its own quality.
+        c.Click(Finished + "/PlayLater");
+        Choose(c, "105");
+        Assert.Contains("Sea Stars", c.Text(Panel + "fullName"));
     }
 
     [Fact]
@@ -191,6 +198,9 @@ public class DownloadPlayTests
         Refused(c, "DetailPage/cartoon/DownloadButton", "DownloadSubscribeError");
         Refused(c, "DetailPage/cartoon/PlayButton", "StreamFilmSubscribeError");
 
+        Detail(c, "108"); // music, streamed by its download link: none
+        c.Server.Data.products.Single(p => p.id == 108).files[0].qualities.Clear();
+        Refused(c, "DetailPage/cartoon/PlayButton", "downloadLinkReadyError");
         Detail(c, "110"); // no download links
         Refused(c, "DetailPage/cartoon/DownloadButton", "downloadLinkReadyError");
         var file = c.Server.Data.products.Single(p => p.id == 110).files[0];

@@ -71,7 +71,15 @@ public class HomeLoginTests
         Assert.DoesNotContain("سفر به ماه", c.Show(Row + "#4"));
         Assert.False(c.Shown(Row + "#6"));
 
+        // The second page fails at first: the more button asks for it again.
+        string rows = NetworkManager.GETHOMEROWS;
+        NetworkManager.GETHOMEROWS = Client.Unreachable(rows);
         c.Scroll("HomePage/scrollBar", 0.1f);
+        c.UntilShown(more + "MoreCartoonsButton");
+        Assert.True(c.Shown("PopUpmanager/AllError") && c.Shown(more + "MoreCartoonsSorry") && !c.Shown(more + "MoreCartoonsLoading"));
+        NetworkManager.GETHOMEROWS = rows;
+        c.Click("PopUpmanager/AllError/Close");
+        c.Click(more + "MoreCartoonsButton");
         c.Until(() => Count(c, Row + "#7/filmRow5") == 1, what: "the second page");
         Assert.Equal(2, Count(c, Row + "#6/filmRow3"));                    // 106, 101; not 107, 110
         Assert.False(c.Shown(Row + "#8"));
@@ -97,6 +105,54 @@ public class HomeLoginTests
         c.Click("ScreenManager/LogoutButton");
         Assert.Equal("", SavedToken(c));
         Assert.True(c.Shown("ScreenManager/LoginButton") && !c.Shown("ScreenManager/UserImage"));
+    }
+
+    [Fact]
+    public void LoginStepsThatFailOnTheNetworkCanBeTakenAgain()
+    {
+        using var c = new Client();
+        const string mobile = "09123334455", phone = "LoginPanel/MobilePhoneEnter/";
+        const string error = "PopUpmanager/AllError", family = "PopUpmanager/FamilyPanel/", wait = "ScreenManager/WaitPage";
+        string step1 = NetworkManager.LOGIN1, step2 = NetworkManager.LOGIN2;
+        string children = NetworkManager.GETCHILD, select = NetworkManager.SELECTCHILD;
+        void Failed()
+        {
+            c.UntilShown(error);
+            c.UntilHidden(wait);
+            c.Click(error + "/Close");
+        }
+
+        c.Click("ScreenManager/LoginButton");
+        c.Type(phone + "phone", mobile);
+        NetworkManager.LOGIN1 = Client.Unreachable(step1);
+        c.Click(phone + "loginbtn");
+        Failed();
+        NetworkManager.LOGIN1 = step1;
+        c.Click(phone + "loginbtn");
+        c.Until(() => c.Shown(Code + "LoginText") && c.Server.CodeFor(mobile) != null, what: "the code step");
+
+        string code = c.Server.CodeFor(mobile);
+        NetworkManager.LOGIN2 = Client.Unreachable(step2);
+        TypeCode(c, code);
+        Failed();
+        Assert.DoesNotContain("(disabled)", c.Show(Code + "validbtn"));
+        // The code typed again submits again; then the child list fails.
+        (NetworkManager.LOGIN2, NetworkManager.GETCHILD) = (step2, Client.Unreachable(children));
+        c.Type(Code + "inputs#5", "");
+        c.Type(Code + "inputs#5", code.Substring(4));
+        c.Until(() => c.Server.ProfileOf(NetworkManager.token) != null && !c.Shown(wait), what: "signed in without the child list");
+        Assert.False(c.Shown("PopUpmanager/FamilyPanel"));
+
+        NetworkManager.GETCHILD = children;
+        c.Click("ScreenManager/LogoutButton");
+        c.Login(mobile, pickChild: false);
+        string parent = SavedToken(c);
+        NetworkManager.SELECTCHILD = Client.Unreachable(select);
+        c.Click(family + "selectChildProfile");
+        Failed();
+        NetworkManager.SELECTCHILD = select;
+        c.Click(family + "selectChildProfile");
+        c.Until(() => SavedToken(c) != parent && !c.Shown("PopUpmanager/FamilyPanel"), what: "the child's token");
     }
 
     [Fact]

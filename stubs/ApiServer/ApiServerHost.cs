@@ -363,8 +363,12 @@ namespace ApiServer
             return Media.Serve(c, Media.File(name, f, q), mp3 ? "audio/mpeg" : "video/mp4", State.BytesPerSecond);
         }
 
-        static IResult Image(string name) =>
-            name.EndsWith(".gif") ? Results.Bytes(Media.Gif, "image/gif")
-            : Regex.IsMatch(name, @"\.(png|jpe?g)$") ? Results.Bytes(Media.Png, "image/png") : Results.NotFound();
+        IResult Image(string name)
+        {
+            lock (State)
+                if (State.MissingImages.Contains(name)) return Results.NotFound();
+            return name.EndsWith(".gif") ? Results.Bytes(Media.Gif, "image/gif")
+                : Regex.IsMatch(name, @"\.(png|jpe?g)$") ? Results.Bytes(Media.Png, "image/png") : Results.NotFound();
+        }
     }
 }

@@ -63,6 +63,8 @@ namespace ApiServer
         public readonly Data Data;
         public readonly ConcurrentQueue<Report> Reports = new();
         public int DailyDownloadLimit, DailyWatchLimit, BytesPerSecond = 1_500_000;
+        /// <summary>Image names whose files are gone from the server: answered 404.</summary>
+        public readonly HashSet<string> MissingImages = new();
         readonly Dictionary<string, string> codes = new(), tokens = new();
         readonly Dictionary<string, Profile> profiles = new();
         readonly Dictionary<string, List<Subscription>> subs = new();

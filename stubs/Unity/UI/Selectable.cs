@@ -17,8 +17,10 @@ namespace UnityEngine.UI
 
         [SerializeField] protected bool m_Interactable = true;
         [SerializeField] protected Graphic m_TargetGraphic;
+        [SerializeField] protected SpriteState m_SpriteState;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
 
         // Unset, the target is the Image on the same object, as the editor sets it up.
         public Image image

@@ -61,7 +61,7 @@ namespace Unity.VideoHelper.Animation
             if (controlIn)
                 return;
 
-            if (Input.GetAxis("Mouse X") == 0 || Input.GetAxis("Mouse Y") != 0)
+            if (Input.GetAxis("Mouse X") == 0 && Input.GetAxis("Mouse Y") == 0)
             {
                 if (isChanged)
                 {
