@@ -29,7 +29,7 @@ public class HomeLoginTests
         var c = new Client(false);
         lock (c.Server) PlayerPrefs.SetString("token", token(c.Server));
         string netTest = NetworkManager.NETTEST;
-        if (down) NetworkManager.NETTEST = "http://localhost:1"; // nothing listens there
+        if (down) NetworkManager.NETTEST = Client.Unreachable(netTest);
         EngineHost.LoadScene();
         c.Wait(0); // the first frame's Start asks for the network test
         NetworkManager.NETTEST = netTest;
