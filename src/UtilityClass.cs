@@ -22,10 +22,10 @@ public class UtilityClass : MonoBehaviour
     public static void SetImage(byte[] file, Image image)
     {
         // Bytes that fail to decode give null, and the image then keeps its current sprite.
-        Sprite t = getSprite(file);
-        if (t != null && image != null)
+        Sprite sprite = getSprite(file);
+        if (sprite != null && image != null)
         {
-            image.GetComponent<Image>().sprite = t;
+            image.GetComponent<Image>().sprite = sprite;
         }
     }
 
@@ -35,13 +35,13 @@ public class UtilityClass : MonoBehaviour
         // The 8x8 size is only a starting size; LoadImage resizes the texture to the decoded
         // image.
         Texture2D tex = new Texture2D(8, 8);
-        Sprite t = null;
+        Sprite sprite = null;
         if (tex.LoadImage(file))
         {
             // Vector2.zero puts the sprite pivot at the bottom-left corner.
-            t = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
+            sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.zero);
         }
-        return t;
+        return sprite;
     }
     public static void OpenURL(string URL)
     {
@@ -72,43 +72,43 @@ public class UtilityClass : MonoBehaviour
         return output;
     }
 
-    public static string convertTime(string temp)
+    public static string convertTime(string date)
     {
         PersianCalendar pc = new PersianCalendar();
-        DateTime gdt = getDateTime(temp);
+        DateTime gdt = getDateTime(date);
 
         // Parts are not zero-padded, so month 3 prints as "3".
         return pc.GetYear(gdt) + "/" + pc.GetMonth(gdt) + "/" + pc.GetDayOfMonth(gdt);
     }
 
-    public static DateTime getDateTime(string temp)
+    public static DateTime getDateTime(string date)
     {
          // Only the part before 'T' is used, in year-month-day order.
-         string[] date = temp.Split('T')[0].Split('-');
+         string[] parts = date.Split('T')[0].Split('-');
        
-       return new DateTime(int.Parse(date[0]), int.Parse(date[1]), int.Parse(date[2]));
+       return new DateTime(int.Parse(parts[0]), int.Parse(parts[1]), int.Parse(parts[2]));
     }
     public static bool isCartoonDownloaded(CartoonPrefab film)
     {
         string id = film.id;
 
-        string avFileI = film.avFileid;
+        string avFileid = film.avFileid;
 
-        string buildIn = PlayerPrefs.GetString("BuiltIn", "");
+        string builtIn = PlayerPrefs.GetString("BuiltIn", "");
         string downloaded = PlayerPrefs.GetString("Downloaded", "");
 
-        string cartoonID = null;
-        if (buildIn.Contains(id))
+        string savedFiles = null;
+        if (builtIn.Contains(id))
         {
-            cartoonID = PlayerPrefs.GetString(id, "");
+            savedFiles = PlayerPrefs.GetString(id, "");
         }
         else if (downloaded.Contains(id))
         {
-            cartoonID = PlayerPrefs.GetString(id, "");
+            savedFiles = PlayerPrefs.GetString(id, "");
         }
 
 
-        if (!cartoonID.IsNullOrEmpty() && cartoonID.Contains(avFileI))
+        if (!savedFiles.IsNullOrEmpty() && savedFiles.Contains(avFileid))
         {
             return true;
         }
@@ -122,11 +122,10 @@ public class UtilityClass : MonoBehaviour
     public static byte[] LoadFile(string address)
     {
 
-        string path = address;
         byte[] bytes = null;
-        if (System.IO.File.Exists(path))
+        if (System.IO.File.Exists(address))
         {
-            bytes = System.IO.File.ReadAllBytes(path);
+            bytes = System.IO.File.ReadAllBytes(address);
 
         }
 
@@ -136,46 +135,43 @@ public class UtilityClass : MonoBehaviour
     public static int TempName = 0;
     public static string GetFilePath(string url)
     {
-        string save3 = Application.persistentDataPath;
-        string folder1 = Path.Combine(save3, "Saved");
+        string folder = Path.Combine(Application.persistentDataPath, "Saved");
 
-        string save4;
+        string fileName;
         if (url != null)
         {
-            string[] tmp = url.Split('/');
+            string[] segments = url.Split('/');
             // The last URL segment becomes the file name.
-            save4 = tmp[tmp.Length - 1];
+            fileName = segments[segments.Length - 1];
         }
         else
         {
             // With no URL, names run temporaryfile0, temporaryfile1 and on through the static
             // counter.
-            save4 = "temporaryfile" + TempName;
+            fileName = "temporaryfile" + TempName;
             TempName++;
 
         }
-        string save5 = Path.Combine(folder1, save4);
-        return save5;
+        return Path.Combine(folder, fileName);
     }
 
     public static void ControlSavedFolderSize()
     {
-        string save3 = Application.persistentDataPath;
-        string folder1 = Path.Combine(save3, "Saved");
-        long B = 0;
-        if (System.IO.Directory.Exists(folder1))
+        string folder = Path.Combine(Application.persistentDataPath, "Saved");
+        long totalBytes = 0;
+        if (System.IO.Directory.Exists(folder))
         {
-            foreach (string name in System.IO.Directory.GetFiles(folder1))
+            foreach (string name in System.IO.Directory.GetFiles(folder))
             {
                 if (System.IO.File.Exists(name))
                 {
                     FileInfo fi = new FileInfo(name);
-                    B += fi.Length;
+                    totalBytes += fi.Length;
                 }
             }
             // Above 32,000,000 bytes every file in the folder is deleted, not just the oldest.
-            if (B > 32000000)
-                foreach (System.IO.FileInfo file in new DirectoryInfo(folder1).GetFiles()) file.Delete();
+            if (totalBytes > 32000000)
+                foreach (System.IO.FileInfo file in new DirectoryInfo(folder).GetFiles()) file.Delete();
         }
 
     }
@@ -183,9 +179,9 @@ public class UtilityClass : MonoBehaviour
     public static int getVersion(string version)
     {
         // Dots are dropped, so "1.2.3" becomes 123.
-        int temp = int.Parse(version.Replace(".", ""));
-        Log(temp + " /2 " + version);
-        return temp;
+        int number = int.Parse(version.Replace(".", ""));
+        Log(number + " /2 " + version);
+        return number;
     }
 
     public static IEnumerator waitForFrames(int frameCount)
