@@ -102,8 +102,7 @@ public class NetworkManager : MonoBehaviour
 	/// </summary>
 	public static void NetworkAvailable(Action<string> onComplete, Action<string> onFaild = null)
 	{
-        string url = NETTEST;
-        instance.Get(url, (text) => {
+        instance.Get(NETTEST, (text) => {
             onComplete?.Invoke(text);
 
             
@@ -142,9 +141,9 @@ public class NetworkManager : MonoBehaviour
         // below. Only transport failures fall to the else branch with req.error.
         if (!req.isNetworkError)
         {
-            int erroCode = int.Parse(req.responseCode.ToString());
+            int statusCode = (int)req.responseCode;
             // Integer division groups the whole 2xx range. For example, 204 / 100 == 2.
-            if (erroCode / 100 == 2)
+            if (statusCode / 100 == 2)
             {
                 if (onComplete != null)
                 {
@@ -153,7 +152,7 @@ public class NetworkManager : MonoBehaviour
                 }
 
             }
-            else if(erroCode==401)
+            else if(statusCode==401)
             {
                     // A 401 logs the user out first, then lets the caller react, then opens the
                     // login popup.
@@ -169,7 +168,7 @@ public class NetworkManager : MonoBehaviour
                 ScreenManager.instance.HomeController.OnMoreCartoonsClicked();
                 ScreenManager.instance.SetViewLogin(false);
             }
-            else if (erroCode==429)
+            else if (statusCode==429)
             {
                 PopUpmanager.instance.downloadCountError.SetActive(true);
                 if (onFaild != null)
@@ -178,7 +177,7 @@ public class NetworkManager : MonoBehaviour
                 }
 
             }
-            else if (erroCode == 451)
+            else if (statusCode == 451)
             {
 
 
@@ -188,7 +187,7 @@ public class NetworkManager : MonoBehaviour
                     onFaild(req.downloadHandler.text);
                 }
             }
-            else if (erroCode == 423)
+            else if (statusCode == 423)
             {
                 UtilityClass.Log(url);
                 // A 423 on a product detail address records which detail is locked. On any other
@@ -212,7 +211,7 @@ public class NetworkManager : MonoBehaviour
             }
             else
             {
-                UtilityClass.Log("network problem" + erroCode+ url);
+                UtilityClass.Log("network problem" + statusCode+ url);
                     onFaild?.Invoke("network problem"+req.downloadHandler.text);
             }
 
