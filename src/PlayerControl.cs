@@ -35,7 +35,7 @@ public class PlayerControl : MonoBehaviour
         {
 
             playerFile = PlayerControl.Type.MP4_FILE;
-            videoControllerGO = (GameObject)Instantiate(videoControllerGOPrefab, transform);
+            videoControllerGO = Instantiate(videoControllerGOPrefab, transform);
             videoControllerObject = videoControllerGO.GetComponentInChildren<Unity.VideoHelper.VideoController>();
             videoControllerGO.SetActive(true);
            
@@ -120,7 +120,7 @@ public class PlayerControl : MonoBehaviour
 
     public void StreamPlayerStart(CartoonPrefab film)
     {
-        videoStreamGO = (GameObject)Instantiate(videoStreamGOPrefab, transform);
+        videoStreamGO = Instantiate(videoStreamGOPrefab, transform);
         songPlayer1 = videoStreamGO.GetComponentInChildren<SongPlayer>();
         videoStreamGO.SetActive(true);
 
@@ -142,26 +142,26 @@ public class PlayerControl : MonoBehaviour
     /// </summary>
     public void encryptFile (string filmAddress, bool encrypt) 
     {
-        var PlayedFiles = PlayerPrefs.GetString("openFilms", "");
-        if (!PlayedFiles.Contains(PageStack.instance.SelectedPlayFilm.avFileid))
+        var openFilms = PlayerPrefs.GetString("openFilms", "");
+        if (!openFilms.Contains(PageStack.instance.SelectedPlayFilm.avFileid))
         {
 
             // The true flag only affects GetPreamble, so GetBytes yields exactly the four ASCII
             // bytes.
-            byte[] numberBytes = new UTF8Encoding(true).GetBytes("ftyp");
+            byte[] headerBytes = new UTF8Encoding(true).GetBytes("ftyp");
             byte finalbyte1 = 0;
             byte finalbyte2 = 0;
             byte finalbyte3 = 0;
             byte finalbyte4 = 0;
             if (encrypt)
              {
-                 numberBytes= new UTF8Encoding(true).GetBytes("moov");
+                 headerBytes= new UTF8Encoding(true).GetBytes("moov");
             }
 
-             finalbyte1 = (byte)(numberBytes[0]);
-             finalbyte2 = (byte)(numberBytes[1]);
-            finalbyte3 = (byte)(numberBytes[2]);
-             finalbyte4 = (byte)(numberBytes[3]);
+             finalbyte1 = headerBytes[0];
+             finalbyte2 = headerBytes[1];
+            finalbyte3 = headerBytes[2];
+             finalbyte4 = headerBytes[3];
 
             try 
             {
