@@ -120,13 +120,12 @@ public class HomeRowControl : MonoBehaviour
             // The scrollbar is reset to the top without firing the callback, so it doesn't read as
             // "near the bottom" while new rows are still being laid out.
             scrollBar.SetValueWithoutNotify(1);
-            JSONNode tmpNode = JSONNode.Parse(text);
-            tmpNode = tmpNode["results"];
-            for (int i = 0; i < tmpNode.Count; i++)
+            JSONNode results = JSONNode.Parse(text)["results"];
+            for (int i = 0; i < results.Count; i++)
             {
-                string title = tmpNode[i]["title"];
-                int rowMode = int.Parse(tmpNode[i]["row_mode"]);
-                string rowType = tmpNode[i]["row_type"];
+                string title = results[i]["title"];
+                int rowMode = int.Parse(results[i]["row_mode"]);
+                string rowType = results[i]["row_type"];
                 // "custom_user" rows carry only a url_data address, and their products are fetched
                 // with a second request. Other rows already contain their products. Only row modes
                 // 3, 4 and 5 are built. Any other mode creates no row.
@@ -138,11 +137,11 @@ public class HomeRowControl : MonoBehaviour
                         CartoonRow newRow = Instantiate(rowPrefab, parent.transform);
                         // Tracked at once, so refresh removes it even if its products never come.
                         filmRows.Add(newRow);
-                        string add1 = tmpNode[i]["url_data"];
+                        string rowAddress = results[i]["url_data"];
                         newRow.title.text = title;
-                        getRowData(add1, (TextoutputResult) =>
+                        getRowData(rowAddress, (rowText) =>
                         {
-                            JSONNode json = JSONNode.Parse(TextoutputResult);
+                            JSONNode json = JSONNode.Parse(rowText);
                             setRowData(json, newRow);
                         });
                     }
@@ -152,7 +151,7 @@ public class HomeRowControl : MonoBehaviour
                     if (rowMode == 5 || rowMode == 4 || rowMode == 3)
                     {
                         CartoonRow newRow = Instantiate(rowPrefab, parent.transform);
-                        setRowData(tmpNode[i], newRow);
+                        setRowData(results[i], newRow);
                     }
                 }
             }
@@ -218,12 +217,12 @@ public class HomeRowControl : MonoBehaviour
         showMoreFilm = false;
         isWaitingCounter = 0;
         getRowComplete = false;
-        foreach (CartoonRow s in filmRows)
+        foreach (CartoonRow row in filmRows)
         {
-            if (s != null)
+            if (row != null)
             {
-                s.removeFilms();
-                Destroy(s.gameObject);
+                row.removeFilms();
+                Destroy(row.gameObject);
             }
         }
         filmRows = new List<CartoonRow>();

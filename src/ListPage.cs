@@ -128,7 +128,7 @@ public class ListPage : MonoBehaviour
             JSONNode json = JSONNode.Parse(text);
             UtilityClass.Log(add);
             int count = json.Count;
-            int _flag = 0;
+            int clicked = 0;
             CategoryListNamePref pref;
             for (int i = count - 1; i >= 0; i--)
             {
@@ -140,10 +140,10 @@ public class ListPage : MonoBehaviour
                     pref.gameObject.SetActive(true);
                     if (pref.id == selectedCategory)
                     {
-                        var AA = pref.GetComponent<Button>();
-                        AA.onClick.Invoke();
-                        AA.Select();
-                        _flag++;
+                        var categoryButton = pref.GetComponent<Button>();
+                        categoryButton.onClick.Invoke();
+                        categoryButton.Select();
+                        clicked++;
                     }
                 }
             }
@@ -155,13 +155,13 @@ public class ListPage : MonoBehaviour
             // matched, the selected id is still loaded directly.
             if (selectedCategory == "69" || selectedCategory == "")
             {
-                var AA = pref.GetComponent<Button>();
-                AA.onClick.Invoke();
-                AA.Select();
-                _flag++;
+                var categoryButton = pref.GetComponent<Button>();
+                categoryButton.onClick.Invoke();
+                categoryButton.Select();
+                clicked++;
                 return;
             }
-              if (_flag == 0)
+              if (clicked == 0)
             {            
                 changeCategory(selectedCategory);
             }
@@ -278,7 +278,7 @@ public class ListPage : MonoBehaviour
     public void SetData2(JSONNode json)
     {
         int count = json.Count;
-        GameObject tmp = null;
+        GameObject row = null;
         if (count == 0)
         {
             Null.SetActive(true);
@@ -294,11 +294,11 @@ public class ListPage : MonoBehaviour
                     {
                         if (i % 5 == 0)
                         {
-                            tmp = Instantiate(Hlayout, Vlayout.transform);
-                            tmp.SetActive(true);
-                            filmRows.Add(tmp);
+                            row = Instantiate(Hlayout, Vlayout.transform);
+                            row.SetActive(true);
+                            filmRows.Add(row);
                         }
-                        CartoonPrefab film = Instantiate(filmPrefab, tmp.transform);
+                        CartoonPrefab film = Instantiate(filmPrefab, row.transform);
                         film.setHomeFilm(json[i], 3, "");
                         films.Add(film);
                     }

@@ -141,9 +141,8 @@ public class menuManager : MonoBehaviour
         }
 
     }
-    public void InteractableButton(PageName n1)
+    public void InteractableButton(PageName name)
 	{
-        int i = (int)n1;
-        ToggleList[i].interactable = true;
+        ToggleList[(int)name].interactable = true;
     }
 }
