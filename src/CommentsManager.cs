@@ -144,40 +144,40 @@ public class CommentsManager : MonoBehaviour
         var user = (string) json["user"];
         var comment_text = (string) json["comment_text"];
         var user_avatar = (string) json["user_avatar"];
-        var temp = Instantiate(commentPrefab, panel.transform);
+        var comment = Instantiate(commentPrefab, panel.transform);
         // The avatar is captured here so the download callback fills this comment's image.
-        var temp1 = temp.avatar;
+        var avatar = comment.avatar;
 
 
         NetworkManager.instance.GetFile(user_avatar,
-            delegate(byte[] file) { SetImage(file, temp1); },
+            delegate(byte[] file) { SetImage(file, avatar); },
             delegate(string err) { UtilityClass.Log(err); });
 
         // A missing user or text is shown as a single space.
-        temp.name.SetText(user != null ? user : " ", false);
-        temp.text.SetTextAndWrap(comment_text != null ? comment_text : " ", false, false);
+        comment.name.SetText(user != null ? user : " ", false);
+        comment.text.SetTextAndWrap(comment_text != null ? comment_text : " ", false, false);
 
-        temp.gameObject.SetActive(true);
-        Commentslist.Add(temp);
+        comment.gameObject.SetActive(true);
+        Commentslist.Add(comment);
     }
 
     public void SetImage(byte[] file, Image image)
     {
-        var sprt = getSprite(file);
+        var sprite = getSprite(file);
         // Failed decodes and images destroyed before the download finished are ignored.
-        if (sprt != null && image != null) image.GetComponent<Image>().sprite = sprt;
+        if (sprite != null && image != null) image.GetComponent<Image>().sprite = sprite;
     }
 
     private Sprite getSprite(byte[] file)
     {
         // LoadImage replaces the 8x8 placeholder with the decoded size.
-        var img = new Texture2D(8, 8);
+        var texture = new Texture2D(8, 8);
 
         Sprite sprite = null;
-        if (img.LoadImage(file))
-            sprite = Sprite.Create(img, new Rect(0, 0, img.width, img.height), Vector2.zero);
+        if (texture.LoadImage(file))
+            sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
         else
-            Destroy(img);
+            Destroy(texture);
         return sprite;
     }
 

@@ -31,7 +31,7 @@ public class LoginManager : MonoBehaviour
     public Button resend;
     public RtlText timer;
     bool isValidated = false;
-    int flag = 0;
+    int focusMoves = 0;
     public string s;
     public InputField[] inputs;
 
@@ -135,7 +135,7 @@ public class LoginManager : MonoBehaviour
             inputs[i].text = "";
         }
         inputs[0].Select();
-        flag = 0;
+        focusMoves = 0;
 
         GiftCodeError.SetActive(false);
         GiftCodeUsedError.SetActive(false);
@@ -180,10 +180,9 @@ public class LoginManager : MonoBehaviour
             // the user can retry.
             if (json["error"] == 0)
             {
-                string tempt = "کد به شماره " + phone.text + " ارسال شد";
                 pageNumber = 2;
                 Validate.SetActive(true);
-                LoginText.text = tempt;
+                LoginText.text = "کد به شماره " + phone.text + " ارسال شد";
             }
             else
             {
@@ -230,21 +229,21 @@ public class LoginManager : MonoBehaviour
                     SubscribeCodeEnter.SetActive(false);
                     ScreenManager.instance.ShowWaitPage(true);                    
                     ScreenManager.instance.ShowLoginProcess(false);
-                    getChildFamily((s)=>
+                    getChildFamily((text)=>
                     {
                         FamilyPanel.SetActive(true);                       
-                        JSONNode tmpNode = JSONNode.Parse(s);
+                        JSONNode children = JSONNode.Parse(text);
                         kidCount = 0;
-                        totalkids = tmpNode.Count;
-                        for (int i = tmpNode.Count - 1; i >= 0; i--)
+                        totalkids = children.Count;
+                        for (int i = children.Count - 1; i >= 0; i--)
                         {
-                            setAvatarInList(tmpNode[i]);
+                            setAvatarInList(children[i]);
                         }
-                    },(GetFailed)=>
+                    },(requestFailed)=>
                     {
                         FamilyPanel.SetActive(false);
                         ScreenManager.instance.ShowWaitPage(false);
-                        UtilityClass.Log("error on get" + GetFailed.ToString());
+                        UtilityClass.Log("error on get" + requestFailed.ToString());
                     });
             }
             else
@@ -259,7 +258,7 @@ public class LoginManager : MonoBehaviour
                 }
                 isValidated = false;
                 inputs[0].Select();
-                flag = 0;
+                focusMoves = 0;
             }
         },
         (err) =>
@@ -289,11 +288,11 @@ public class LoginManager : MonoBehaviour
             ScreenManager.instance.HomeController.OnMoreCartoonsClicked();
             if (PageStack.instance.detailID != "" && PageStack.instance.DetailPage.activeSelf)
             {
-                ProductPage tmpPrefab = PageStack.instance.DetailPage.GetComponent<ProductPage>();
-                if (tmpPrefab != null)
+                ProductPage productPage = PageStack.instance.DetailPage.GetComponent<ProductPage>();
+                if (productPage != null)
                 {
                     ScreenManager.instance.ShowWaitPage(true);
-                    tmpPrefab.RefreshAndSetData();
+                    productPage.RefreshAndSetData();
                 }
             }
             ScreenManager.instance.ShowWaitPage(false);
@@ -417,10 +416,10 @@ public class LoginManager : MonoBehaviour
     public void HasSubscribtion(System.Action<bool> onComplete)
     {
         string add = NetworkManager.SUBSCRIPTIONS;
-        NetworkManager.instance.Get(add, (text1) =>
+        NetworkManager.instance.Get(add, (text) =>
         {
-            UtilityClass.Log(text1);
-            string results = JSONNode.Parse(text1)["active_subs"].ToString();
+            UtilityClass.Log(text);
+            string results = JSONNode.Parse(text)["active_subs"].ToString();
             if (results.IsNullOrEmpty() || results == "[]")
             {
                 onComplete(false);
@@ -456,7 +455,7 @@ public class LoginManager : MonoBehaviour
                 inputs[i + 1].Select();
             else
                 inputs[0].Select();
-            flag++;
+            focusMoves++;
         }
         if (s.Length == 5 && isValidated == false)
         {
@@ -479,12 +478,12 @@ public class LoginManager : MonoBehaviour
         string id = json["id"];
         string fileaddress = json["avatar"];
         string name = json["nickname"];
-        ChildPrefab tmp = Instantiate(childPrefab, childList.transform);
-        UnityEngine.UI.Image temp = tmp.avatar;
+        ChildPrefab child = Instantiate(childPrefab, childList.transform);
+        UnityEngine.UI.Image avatar = child.avatar;
 
         NetworkManager.instance.GetFile(fileaddress, (file) =>
         {
-            UtilityClass.SetImage(file, temp);
+            UtilityClass.SetImage(file, avatar);
             kidCount++;
             if (totalkids <= kidCount)
                 ScreenManager.instance.ShowWaitPage(false);
@@ -496,12 +495,12 @@ public class LoginManager : MonoBehaviour
                 ScreenManager.instance.ShowWaitPage(false);
          });
 
-        TextEx.SetText(tmp.username, name);
-        tmp.id = id;
-        tmp.gameObject.SetActive(true);
-        Kidslist.Add(tmp);
-        childrenMenu.Add(tmp.mbutton);
-        tmp.OnCllick();
+        TextEx.SetText(child.username, name);
+        child.id = id;
+        child.gameObject.SetActive(true);
+        Kidslist.Add(child);
+        childrenMenu.Add(child.mbutton);
+        child.OnCllick();
     }
 
     /// <summary>
@@ -514,10 +513,10 @@ public class LoginManager : MonoBehaviour
         NetworkManager.instance.Get(add, (text) =>
         {
             FamilyPanel.SetActive(false);
-            JSONNode tmpNode = JSONNode.Parse(text);
-            if (tmpNode["error"] == 0)
+            JSONNode json = JSONNode.Parse(text);
+            if (json["error"] == 0)
             {
-                UserLoginProccess(tmpNode);
+                UserLoginProccess(json);
             }
             else
             {
