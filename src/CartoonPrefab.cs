@@ -100,9 +100,9 @@ public class CartoonPrefab : MonoBehaviour
         {
             if (bg != null)
             {
-                Image bg1 = bg.GetComponent<Image>();
-                if (bg1 != null)
-                    bg1.sprite = sprite;
+                Image bgImage = bg.GetComponent<Image>();
+                if (bgImage != null)
+                    bgImage.sprite = sprite;
             }
         }
     }
@@ -180,7 +180,7 @@ public class CartoonPrefab : MonoBehaviour
             else
             {
 
-                if ((pageName == PageName.SEARCH))
+                if (pageName == PageName.SEARCH)
                 {
                     RequestSendManager.SearchResponse(id, counter);
                     GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Search_Result:" + EnNameStrting + "_" + id);
@@ -242,12 +242,12 @@ public class CartoonPrefab : MonoBehaviour
         }
         if (ComingSoon!=null)
             ComingSoon.SetActive(false);
-        if (buttonCount == 0)
+        if (buttonCount == cartoonMode.Error)
         {
             DownloadButton.gameObject.SetActive(false);
             PlayButton.gameObject.SetActive(false);
         }
-        else if (buttonCount == 1)
+        else if (buttonCount == cartoonMode.Soon)
         {
             //soon
             if (ComingSoon != null)
@@ -325,31 +325,31 @@ public class CartoonPrefab : MonoBehaviour
         }
     }
 
-    public void CopyFilm(CartoonPrefab film2)
+    public void CopyFilm(CartoonPrefab source)
     {
 
         if (faName != null)
         {
-            if (film2.faNameString != null)
+            if (source.faNameString != null)
             {
-                faName.text = film2.faNameString;
+                faName.text = source.faNameString;
             }
         }
-        faNameString = film2.faNameString;
-        price = film2.price;
+        faNameString = source.faNameString;
+        price = source.price;
         UtilityClass.Log(EnNameStrting);
-        EnNameStrting = film2.EnNameStrting;
-        id = film2.id;
-        avFileid = film2.avFileid;
-        if (film2.description != null && description != null)
+        EnNameStrting = source.EnNameStrting;
+        id = source.id;
+        avFileid = source.avFileid;
+        if (source.description != null && description != null)
         {
             // The text is copied; each card keeps its own component.
-            description.text = film2.description.text;
+            description.text = source.description.text;
         }
-        productType = film2.productType;
-        fileType = film2.fileType;
-        feature_avatar = film2.feature_avatar;
-        avatar = film2.avatar;
+        productType = source.productType;
+        fileType = source.fileType;
+        feature_avatar = source.feature_avatar;
+        avatar = source.avatar;
 
     }
 
@@ -362,18 +362,16 @@ public class CartoonPrefab : MonoBehaviour
         ConstructfromFile(json, 3);
         gameObject.SetActive(true);
 
-        // These locals hide the fields of the same names, so the fields stay unchanged.
-        string feature_avatar = "";
-        string avatarThumbnail = "";
-        feature_avatar = json["feature_avatar"]["hdpi"];
-        var featureExtension = Path.GetExtension(feature_avatar);
-        avatarThumbnail = json["avatar"]["hdpi"];
+        // Read into locals; the avatar fields stay unchanged.
+        string featureAvatar = json["feature_avatar"]["hdpi"];
+        var featureExtension = Path.GetExtension(featureAvatar);
+        string avatarThumbnail = json["avatar"]["hdpi"];
 
         if (mode == 5)
         {
             if (featureExtension != ".gif")
             {
-                NetworkManager.instance.GetFile(feature_avatar, delegate (byte[] file)
+                NetworkManager.instance.GetFile(featureAvatar, delegate (byte[] file)
                 {
                     SetImage(file);
 
@@ -384,7 +382,7 @@ public class CartoonPrefab : MonoBehaviour
             }
             if (featureExtension == ".gif")
             {
-                SetBGgif(feature_avatar);
+                SetBGgif(featureAvatar);
             }
         }
             if (mode == 3)
@@ -412,7 +410,7 @@ public class CartoonPrefab : MonoBehaviour
 
         if (mode == 4)
         {
-            NetworkManager.instance.GetFile(feature_avatar, delegate (byte[] file)
+            NetworkManager.instance.GetFile(featureAvatar, delegate (byte[] file)
             {
                 SetImage(file);
 
@@ -677,11 +675,11 @@ public class CartoonPrefab : MonoBehaviour
 
         if (pageName == PageName.LockPanel)
         {
-            string str = "قفل محصول باز شود؟";
+            string question = "قفل محصول باز شود؟";
            answerBox answer =  Instantiate(answerBoxPref, PopUpmanager.instance.transform);
-            answer.ShowPopUpQuestion(str,delegate (string s) {
+            answer.ShowPopUpQuestion(question,delegate (string s) {
                 ScreenManager.instance.ShowWaitPage(true);
-                ScreenManager.instance.profileMenu.deleteLock(id, delegate (string str0) {
+                ScreenManager.instance.profileMenu.deleteLock(id, delegate (string text) {
                     ScreenManager.instance.profileMenu.listLock.showLockFilm();
                 });
                 // Closes the box right after the delete request starts, without waiting for its
@@ -705,9 +703,8 @@ public class CartoonPrefab : MonoBehaviour
     public void bannerSetUp(JSONNode json)
     {
 
-        string imgLink = json["banner"]["url"];
         isBanner = true;
-        URL = imgLink;
+        URL = json["banner"]["url"];
         string bgimage = json["banner"]["bg_img"];
         var extension = Path.GetExtension(bgimage);
         if (extension != ".gif")
