@@ -93,7 +93,7 @@ public class DownloadController : MonoBehaviour
 
     public void GetDlLink(CartoonPrefab film)
     {
-        // The queue-panel copy is created at once and passed on as cartoon1. If another download
+        // The queue-panel copy is created at once and passed on to the quality popup. If another download
         // is running, StartDownload shows it in the queue.
         CartoonPrefab queueFilm = Instantiate(queuefilmPrefab, qfilmPanel);
         UtilityClass.Log("heyyyyyyyyyyy");
@@ -155,9 +155,9 @@ public class DownloadController : MonoBehaviour
 
     public void DownloadLinkFinder(CartoonPrefab film, Action<string> onComplete)
     {
-        var file = film.avFileid;
+        var fileId = film.avFileid;
 
-        var url = NetworkManager.DOWNLOAD + file;
+        var url = NetworkManager.DOWNLOAD + fileId;
 
         UtilityClass.Log(url);
         NetworkManager.instance.Get(url,
@@ -181,7 +181,7 @@ public class DownloadController : MonoBehaviour
                         // one pass.
                         for (int i = 0; i < encoded.Count; i++)
                         {
-                            string path = (string)encoded[i]["path"];
+                            string path = encoded[i]["path"];
 
                             ScreenManager.instance.ShowWaitPage(false);
                             onComplete(path);
@@ -206,21 +206,21 @@ public class DownloadController : MonoBehaviour
                 });
     }
 
-    public void ShowQualityPopup(JSONNode json, CartoonPrefab cartoon1)
+    public void ShowQualityPopup(JSONNode json, CartoonPrefab film)
     {
         // The quality chosen last time for this file is stored under "q" plus its avFileid. If the
         // server still offers that quality, the popup is skipped and that entry is selected
         // directly.
-        string lastQuality = PlayerPrefs.GetString("q" + cartoon1.avFileid, "");
-        UtilityClass.Log("q+" + cartoon1.avFileid + "/" + lastQuality);
+        string lastQuality = PlayerPrefs.GetString("q" + film.avFileid, "");
+        UtilityClass.Log("q+" + film.avFileid + "/" + lastQuality);
 
         if (lastQuality != "" && json.Count > 0)
         {
             for (int i = 0; i < json.Count; i++)
             {
-                string path = (string)json[i]["path"];
-                string quality = (string)json[i]["quality"];
-                long size = (long)json[i]["size"];
+                string path = json[i]["path"];
+                string quality = json[i]["quality"];
+                long size = json[i]["size"];
 
                 if (lastQuality == quality)
                 {
@@ -228,7 +228,7 @@ public class DownloadController : MonoBehaviour
                     p.quality = quality;
                     p.sizeInBytes = (ulong)size;
                     p.url = path;
-                    p.cartoon1 = cartoon1;
+                    p.cartoon1 = film;
                     qList.Add(p);
 
                     p.SelectQuality();
@@ -257,16 +257,16 @@ public class DownloadController : MonoBehaviour
 
             for (int i = 0; i < json.Count; i++)
             {
-                string path = (string)json[i]["path"];
-                string quality = (string)json[i]["quality"];
-                long size = (long)json[i]["size"];
+                string path = json[i]["path"];
+                string quality = json[i]["quality"];
+                long size = json[i]["size"];
 
                 var p = Instantiate(PopUpmanager.instance.qualityp, PopUpmanager.instance.qualityPanel);
                 p.text.SetText("کیفیت" + quality,false,false);
                 p.quality = quality;
-                p.cartoon1 = cartoon1;
+                p.cartoon1 = film;
                 p.sizeInBytes = (ulong)size;
-                p.size.text = UtilityClass.SizeSuffix((long)size);
+                p.size.text = UtilityClass.SizeSuffix(size);
                 p.url = path;
                 p.gameObject.SetActive(true);
 
@@ -303,15 +303,15 @@ public class DownloadController : MonoBehaviour
 
     }
 
-    public void StartDownload(CartoonPrefab cartoon1, string url)
+    public void StartDownload(CartoonPrefab film, string url)
     {
         // While another download runs, the item is parked in dlQueue and its queue-panel copy is
         // shown. Adding the same CartoonPrefab instance twice throws ArgumentException.
         if (ScreenManager.instance.DLcontrolInstance.Downloading)
         {
-            dlQueue.Add(cartoon1, url);
+            dlQueue.Add(film, url);
             PopUpmanager.instance.downloadOtherError.SetActive(true);
-            cartoon1.gameObject.SetActive(true);
+            film.gameObject.SetActive(true);
             queuefilmPanel.SetActive(true);
             return;
         }
@@ -321,10 +321,10 @@ public class DownloadController : MonoBehaviour
         resetDownloadStatus();
 
 
-        cartoon.CopyFilm(cartoon1);
+        cartoon.CopyFilm(film);
 
 
-        NetworkManager.instance.GetFile(cartoon1.feature_avatar, (file) =>
+        NetworkManager.instance.GetFile(film.feature_avatar, (file) =>
         {
             cartoon.SetBGImage(file);
         }, (err) =>
@@ -332,7 +332,7 @@ public class DownloadController : MonoBehaviour
             UtilityClass.Log(err);
 
         });
-        NetworkManager.instance.GetFile(cartoon1.avatar, (file) =>
+        NetworkManager.instance.GetFile(film.avatar, (file) =>
         {
             cartoon.SetImage(file);
         }, (err) =>
@@ -346,10 +346,10 @@ public class DownloadController : MonoBehaviour
 
 
 
-        if (cartoon1.EnNameStrting == "")
-            fullName.text = cartoon1.faNameString;
+        if (film.EnNameStrting == "")
+            fullName.text = film.faNameString;
         else
-            fullName.text = cartoon1.faNameString + " | " + cartoon1.EnNameStrting;
+            fullName.text = film.faNameString + " | " + film.EnNameStrting;
 
         path = url;
         breadCrumbCounter = 0;
@@ -372,7 +372,7 @@ public class DownloadController : MonoBehaviour
         progress.text = "حجم فایل: ";
         percent.SetText("", false, false);
 
-        var fileName = cartoon1.avFileid;
+        var fileName = film.avFileid;
 
 
 
@@ -380,7 +380,7 @@ public class DownloadController : MonoBehaviour
 
         var downloadDirectory = ScreenManager.instance.CartoonDirectory;
 
-        if (cartoon1.fileType == FileType.VIDEO)
+        if (film.fileType == FileType.VIDEO)
         {
             dm.DownloadFileAsync(
            path, //url of file for downloading
@@ -391,7 +391,7 @@ public class DownloadController : MonoBehaviour
 
         }
 
-        if (cartoon1.fileType == FileType.MP3)
+        if (film.fileType == FileType.MP3)
         {
             dm.DownloadFileAsync(
                 path, //url of file for downloading
@@ -414,7 +414,7 @@ public class DownloadController : MonoBehaviour
 
         UtilityClass.Log("downloadDirectory" + downloadDirectory);
 
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Download_Start:" + cartoon1.EnNameStrting + "_" + cartoon1.avFileid);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent("Download_Start:" + film.EnNameStrting + "_" + film.avFileid);
 
 
     }
@@ -450,8 +450,8 @@ public class DownloadController : MonoBehaviour
     {
         answerBox answer = Instantiate(answerBoxPref, PopUpmanager.instance.transform);
 
-        var ff = "آیا از توقف دانلود این کارتون اطمینان دارید؟";
-        answer.ShowPopUpQuestion(ff, (str) =>
+        var question = "آیا از توقف دانلود این کارتون اطمینان دارید؟";
+        answer.ShowPopUpQuestion(question, (str) =>
         {
 
 
@@ -579,14 +579,14 @@ public class DownloadController : MonoBehaviour
         {
             // Takes whichever entry the enumerator yields first; Dictionary makes no ordering
             // promise.
-            var kvp = dlQueue.GetEnumerator();
-            kvp.MoveNext();
+            var queued = dlQueue.GetEnumerator();
+            queued.MoveNext();
             // Callers clear Downloading before calling this. Otherwise StartDownload would try to
             // re-add this same key and throw. The data was copied into cartoon by CopyFilm, so the
             // queue-panel copy can be destroyed afterwards.
-            StartDownload(kvp.Current.Key, kvp.Current.Value);
-            Destroy(kvp.Current.Key.gameObject);
-            dlQueue.Remove(kvp.Current.Key);
+            StartDownload(queued.Current.Key, queued.Current.Value);
+            Destroy(queued.Current.Key.gameObject);
+            dlQueue.Remove(queued.Current.Key);
             if (dlQueue.Count == 0)
             {
                 queuefilmPanel.SetActive(false);
@@ -610,14 +610,14 @@ public class DownloadController : MonoBehaviour
 
     JSONNode encoded = JSON.Parse(text);
 
-    var avUrl = (string)encoded["avatar"]["hdpi"];
+    string avUrl = encoded["avatar"]["hdpi"];
     // Images go to data/logo/<id>.png and data/feature/<id>.png under persistentDataPath for
     // offline display.
     string savePath = Path.Combine(Application.persistentDataPath, "data");
     savePath = Path.Combine(savePath, "logo");
     savePath = Path.Combine(savePath, cartoon.id + ".png");
 
-    var avFeatureUrl = (string)encoded["feature_avatar"]["hdpi"];
+    string avFeatureUrl = encoded["feature_avatar"]["hdpi"];
     string saveFeaturePath = Path.Combine(Application.persistentDataPath, "data");
     saveFeaturePath = Path.Combine(saveFeaturePath, "feature");
     saveFeaturePath = Path.Combine(saveFeaturePath, cartoon.id + ".png");
