@@ -93,8 +93,8 @@ public class DownloadController : MonoBehaviour
 
     public void GetDlLink(CartoonPrefab film)
     {
-        // The queue-panel copy is created at once and passed on to the quality popup. If another download
-        // is running, StartDownload shows it in the queue.
+        // The queue-panel copy is created at once and passed on to the quality popup. If another
+        // download is running, StartDownload shows it in the queue.
         CartoonPrefab queueFilm = Instantiate(queuefilmPrefab, qfilmPanel);
         UtilityClass.Log("heyyyyyyyyyyy");
         queueFilm.CopyFilm(film);
