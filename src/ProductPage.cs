@@ -346,11 +346,11 @@ public class ProductPage : MonoBehaviour
         else
         {
             NetworkManager.instance.GetFileByID(feature_avatarPath, cartoon.id,
-            (file,tempfilmID) =>
+            (file,filmID) =>
             {
                 // The reply is applied only if the page still shows the title it was asked for; a
                 // reply for an older title that arrives after the user moved on is dropped.
-                if(PageStack.instance.detailID == tempfilmID)
+                if(PageStack.instance.detailID == filmID)
                     getBGfile?.Invoke(file);
             }, (err) =>
             {
@@ -360,9 +360,9 @@ public class ProductPage : MonoBehaviour
             });
 
             NetworkManager.instance.GetFileByID(avatarPath, cartoon.id,
-            (file,tempfilmID) =>
+            (file,filmID) =>
             {
-                if(PageStack.instance.detailID == tempfilmID)
+                if(PageStack.instance.detailID == filmID)
                     getImagefile?.Invoke(file);
             }, (err) =>
             {
@@ -496,14 +496,14 @@ public class ProductPage : MonoBehaviour
             {
                 if (promoImages[i] != null)
                 {
-                    // temp is copied so each callback writes to its own image and not to whatever
-                    // the loop index holds when the reply comes.
-                    Image temp = promoImages[i];
+                    // The image is copied so each callback writes to its own image and not to
+                    // whatever the loop index holds when the reply comes.
+                    Image promoImage = promoImages[i];
                     NetworkManager.instance.GetFile(promoImagePath,(file) =>
                     {
                         // A reply for a title the user has left is dropped.
                         if (PageStack.instance.detailID == id)
-                            SetImage(file, temp);
+                            SetImage(file, promoImage);
                     }, (err) =>
                     {
                         UtilityClass.Log(err);
@@ -550,13 +550,12 @@ public class ProductPage : MonoBehaviour
                 CartoonPrefab newFilm = Instantiate(relatedfilmPrefab, relatedfilmPanel.transform);
                 newFilm.id = relatedID;
 
-                string PutproductType = json[i]["product_type"];
-                newFilm.productType = PutproductType;
+                newFilm.productType = json[i]["product_type"];
 
-                string PutfileType = json[i]["file_type"];
+                string fileType = json[i]["file_type"];
                 // A file_type of "2" means MP4 and "3" MP3; any other value, missing included, is
                 // treated as HLS.
-                newFilm.fileType = (PutfileType == "2") ? FileType.MP4 : (PutfileType == "3") ? FileType.MP3 : FileType.HLS;
+                newFilm.fileType = (fileType == "2") ? FileType.MP4 : (fileType == "3") ? FileType.MP3 : FileType.HLS;
 
                 newFilm.counter = i;
                 newFilm.isProductRelated = true;
@@ -603,8 +602,8 @@ public class ProductPage : MonoBehaviour
         avFileID = json[json.Count - 1]["id"];
         cartoon.avFileid = avFileID;
         cartoon.faNameString = json[json.Count - 1]["name"];
-        string PutfileType = json[json.Count - 1]["file_type"];
-        cartoon.fileType = (PutfileType == "2") ? FileType.MP4 : (PutfileType == "3") ? FileType.MP3 : FileType.HLS;
+        string fileType = json[json.Count - 1]["file_type"];
+        cartoon.fileType = (fileType == "2") ? FileType.MP4 : (fileType == "3") ? FileType.MP3 : FileType.HLS;
         
         EpisodeP.SetActive(false);
 
@@ -627,7 +626,7 @@ public class ProductPage : MonoBehaviour
             {
                 string faName = json[i]["name"];
                 string avFileID = json[i]["id"];
-                string fileAddress1 = json[i]["file"];
+                string episodeAddress = json[i]["file"];
                 CartoonPrefab newFilm = Instantiate(seriesEpisodePrefab, seriesEpisodePanel.transform);
                 newFilm.avFileid = avFileID;
                 newFilm.faName.text = faName;
@@ -637,12 +636,12 @@ public class ProductPage : MonoBehaviour
                 newFilm.image = Icon;
                 newFilm.id = PageStack.instance.detailID;
                 newFilm.productType = productType;
-                newFilm.FilmStreamLink = fileAddress1;
+                newFilm.FilmStreamLink = episodeAddress;
                 newFilm.bg = BG;
                 newFilm.price = price;
 
-                string PutfileType1 = json[i]["file_type"];
-                newFilm.fileType = (PutfileType1 == "2") ? FileType.MP4 : (PutfileType1 == "3") ? FileType.MP3 : FileType.HLS;
+                string episodeFileType = json[i]["file_type"];
+                newFilm.fileType = (episodeFileType == "2") ? FileType.MP4 : (episodeFileType == "3") ? FileType.MP3 : FileType.HLS;
 
                 newFilm.ispInfo = cartoon.ispInfo;
                 seriesEpisode.Add(newFilm);
