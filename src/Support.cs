@@ -67,7 +67,6 @@ public class Support : MonoBehaviour
                     // XPath starting with // searches the whole document, not just the body.
                     // SelectNodes returns an empty collection when nothing matches.
                     var DescriptionNodes = bodyNode.SelectNodes("//ul/li");
-                    var count = DescriptionNodes.Count;
                     int i = 0;
                     foreach (var item in DescriptionNodes)
                     {
@@ -90,11 +89,10 @@ public class Support : MonoBehaviour
                         i++;
                     }
 
-                    var NetContentImgNodes = bodyNode.SelectNodes("//div[@id=\"icons1\"]/div/img");
-                    var count1 = NetContentImgNodes.Count;
+                    var FreeImgNodes = bodyNode.SelectNodes("//div[@id=\"icons1\"]/div/img");
                     i = 0;
                     // if we find some candidates
-                    foreach (var item in NetContentImgNodes)
+                    foreach (var item in FreeImgNodes)
                     {
                         if (item.Attributes["src"].Value != null)
                         {
@@ -103,9 +101,9 @@ public class Support : MonoBehaviour
                         }
                         i++;
                     }
-                    var NetContentImgNodes1 = bodyNode.SelectNodes("//div[@id=\"icons2\"]/div/img");
+                    var PartImgNodes = bodyNode.SelectNodes("//div[@id=\"icons2\"]/div/img");
                     // if we find some candidates
-                    foreach (var item in NetContentImgNodes1)
+                    foreach (var item in PartImgNodes)
                     {
                         if (item.Attributes["src"].Value != null)
                         {
@@ -125,23 +123,20 @@ public class Support : MonoBehaviour
                     
                     var ContactSupportPrefs = bodyNode.SelectNodes("//div[@id=\"icons3\"]/a/img");
 
-                    var ContactSupportPrefsdir = bodyNode.SelectNodes("//div[@id=\"icons3\"]/a");
+                    var ContactLinkNodes = bodyNode.SelectNodes("//div[@id=\"icons3\"]/a");
 
                     var counter = 0;
 
-                    foreach (var item in ContactSupportPrefsdir)
+                    foreach (var item in ContactLinkNodes)
                     {
-                        // This path is absolute too, so it matches every img in the document, not
-                        // only this link's image.
-                        var result = item.SelectNodes("//img") ;
-                        ContactSupportPref1 newc = Instantiate(contact, contactTransform);
+                        ContactSupportPref1 newContact = Instantiate(contact, contactTransform);
                         
-                        newc.gameObject.SetActive(true);
+                        newContact.gameObject.SetActive(true);
                         
                         if (item.Attributes["href"].Value!=null)
                         {
-                            var file = item.Attributes["href"].Value;
-                            newc.SetUrl(file);
+                            var link = item.Attributes["href"].Value;
+                            newContact.SetUrl(link);
                         }
                         // Links and images are paired by position: the nth anchor in icons3 uses
                         // the nth image.
@@ -154,7 +149,7 @@ public class Support : MonoBehaviour
                                 .instance
                                 .GetFile(url + "/" + imageurl, (file) =>
                                 {
-                                    newc.SetBGImage(file);
+                                    newContact.SetBGImage(file);
                                 }, (err) =>
                                 {
                                     UtilityClass.Log(err);
