@@ -19,7 +19,7 @@ namespace Unity.VideoHelper.Animation
         private bool isShown = false;
         public bool isEnabled = false;
         float nextupdate = 5f;
-        float nextupdatec = 5f;
+        float hideDelay = 5f;
 
         private void Update()
         {
@@ -41,7 +41,7 @@ namespace Unity.VideoHelper.Animation
                         });
                         // Example: Time.time 12.7 gives nextupdate 17, so hiding comes 4.3 to 5
                         // seconds later.
-                        nextupdate = Mathf.FloorToInt(Time.time) + nextupdatec;
+                        nextupdate = Mathf.FloorToInt(Time.time) + hideDelay;
                     }
 
                     Cursor.visible = true;
@@ -51,7 +51,7 @@ namespace Unity.VideoHelper.Animation
 
             if (Time.time >= nextupdate)
             {
-                nextupdate = Mathf.FloorToInt(Time.time) + 5;
+                nextupdate = Mathf.FloorToInt(Time.time) + hideDelay;
                 UpdateEverySecond();
             }
         }
