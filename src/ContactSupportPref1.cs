@@ -29,8 +29,8 @@ public class ContactSupportPref1 : MonoBehaviour
         if (sprite != null)
         {
             bg.GetComponent<Image>().sprite = sprite;
-            float n = 1f;
-            bg.GetComponent<RectTransform>().sizeDelta = new Vector2(w * n, h * n);
+            float scale = 1f;
+            bg.GetComponent<RectTransform>().sizeDelta = new Vector2(w * scale, h * scale);
         }
     }
 

@@ -27,8 +27,8 @@ public class NetSupportPref : MonoBehaviour
         if (sprite != null)
         {
             Icon.GetComponent<Image>().sprite = sprite;
-            float n = 1.5f;
-            Icon.GetComponent<RectTransform>().sizeDelta = new Vector2(n * w, h * n);
+            float scale = 1.5f;
+            Icon.GetComponent<RectTransform>().sizeDelta = new Vector2(scale * w, h * scale);
         }
     }
 
@@ -43,9 +43,9 @@ public class NetSupportPref : MonoBehaviour
         if (sprite != null)
         {
             Icon.GetComponent<Image>().sprite = sprite;
-            float n = 0.35f;
+            float scale = 0.35f;
 
-            Icon.GetComponent<RectTransform>().sizeDelta = new Vector2(n * w, h * n);
+            Icon.GetComponent<RectTransform>().sizeDelta = new Vector2(scale * w, h * scale);
         }
     }
 

@@ -90,7 +90,6 @@ public class SongPlayer : MonoBehaviour
     public MediaPlayer LoadingPlayer;
 
 
-    [SerializeField]
     void Start()
     {
         OverLay.OnDoubleClick(ToggleFullscreen);
@@ -351,12 +350,12 @@ public class SongPlayer : MonoBehaviour
     }
     public void SaveTime()
     {
-        float bufferrate = LoadingPlayer.Control.GetCurrentTimeMs();
+        float currentMs = LoadingPlayer.Control.GetCurrentTimeMs();
         if (!isTrailerPlayer)
         {
             // Stores and reports the position in whole seconds; 75500 ms becomes 75.
-            UtilityClass.SetPlayedTime(PageStack.instance.SelectedPlayFilm.avFileid, (ulong)bufferrate / 1000);
-			RequestSendManager.sendWatched(PageStack.instance.SelectedPlayFilm.avFileid, (int)bufferrate/1000);
+            UtilityClass.SetPlayedTime(PageStack.instance.SelectedPlayFilm.avFileid, (ulong)currentMs / 1000);
+			RequestSendManager.sendWatched(PageStack.instance.SelectedPlayFilm.avFileid, (int)currentMs/1000);
 		}
     }
         private string PrettyTimeFormat(TimeSpan time)

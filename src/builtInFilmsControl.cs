@@ -107,12 +107,12 @@ public class builtInFilmsControl : MonoBehaviour
                         {
                             PlayerPrefs.SetString("BuiltIn", BICartoons + " " + film.id);
                         }
-                        string watch = PlayerPrefs.GetString(film.id, "");
-                        if (!watch.Contains(film.avFileid))
+                        string savedFiles = PlayerPrefs.GetString(film.id, "");
+                        if (!savedFiles.Contains(film.avFileid))
                         {
                             // The key is the film id and the value lists its avFileids; removeFilm
                             // reads this list to delete the matching files.
-                            PlayerPrefs.SetString(film.id, watch + " " + film.avFileid);
+                            PlayerPrefs.SetString(film.id, savedFiles + " " + film.avFileid);
                         }
                         string OpenFilms = PlayerPrefs.GetString("openFilms", "");
                         if (!OpenFilms.Contains(film.avFileid))
@@ -151,9 +151,9 @@ public class builtInFilmsControl : MonoBehaviour
         {
             UtilityClass.Log("LoadBICartoons " + film);
             // Find returns null if an id stored in PlayerPrefs has no entry in either resource.
-            CartoonPrefab myDowny = BuiltInOnlyfilmList.Find(x => x.id == film);
+            CartoonPrefab builtInFilm = BuiltInOnlyfilmList.Find(x => x.id == film);
             CartoonPrefab newFilm = Instantiate(filmPrefab, filmPanel);
-            newFilm.CopyFilm(myDowny);
+            newFilm.CopyFilm(builtInFilm);
 
             // Check the persistent data folder for the file first.
             byte[] file = LoadFile(film);
@@ -302,31 +302,31 @@ public class builtInFilmsControl : MonoBehaviour
         answer.ShowPopUpQuestion(question, (str) =>
         {
             string downloaded = PlayerPrefs.GetString("Downloaded", "");
-            string allwatch = "";
+            string savedFiles = "";
             if (downloaded.Contains(film.id))
             {
                 UtilityClass.Log(downloaded);
                 // Only the whole id is removed, not the same digits inside other ids.
                 string afterDeleting = (" " + downloaded + " ").Replace(" " + film.id + " ", " ");
                 PlayerPrefs.SetString("Downloaded", afterDeleting);
-                allwatch = PlayerPrefs.GetString(film.id, "");
+                savedFiles = PlayerPrefs.GetString(film.id, "");
             }
-            // If the film was not in the Downloaded list, allwatch stays empty and no file is
+            // If the film was not in the Downloaded list, savedFiles stays empty and no file is
             // deleted.
-            if (!allwatch.IsNullOrEmpty())
+            if (!savedFiles.IsNullOrEmpty())
             {
-                UtilityClass.Log(allwatch);
+                UtilityClass.Log(savedFiles);
                 PlayerPrefs.SetString(film.id, "");
             }
-            string[] watches = allwatch.Split(' ');
-            foreach (string watch in watches)
+            string[] fileIds = savedFiles.Split(' ');
+            foreach (string fileId in fileIds)
             {
-                if (watch.Length > 1)
+                if (fileId.Length > 1)
                 {
 
                     // Each stored avFileid is put on the film in turn so DeleteFile builds that
                     // file's path.
-                    film.avFileid = watch;
+                    film.avFileid = fileId;
 					PlayerPrefs.SetString("q"+ film.avFileid, "");
                     DeleteFile(film);
                 }
