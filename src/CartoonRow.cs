@@ -64,12 +64,12 @@ public class CartoonRow : MonoBehaviour
         for (var i = Count - 1; i >= offset; i--)
         {
             if (json[i] == null) continue;
-            var tempPrefab = Instantiate(SearchfilmPrefab, transform);
-            tempPrefab.setHomeFilm(json[i], 3, "");
-            tempPrefab.pageName = pageName;
+            var newFilm = Instantiate(SearchfilmPrefab, transform);
+            newFilm.setHomeFilm(json[i], 3, "");
+            newFilm.pageName = pageName;
             // counter keeps the item's index in the source array, not its position in the row.
-            tempPrefab.counter = i;
-            films.Add(tempPrefab);
+            newFilm.counter = i;
+            films.Add(newFilm);
         }
     }
 
@@ -83,23 +83,23 @@ public class CartoonRow : MonoBehaviour
         for (var i = json.Count - 1; i >= 0; i--)
             if (json[i] != null)
             {
-                CartoonPrefab tempPrefab = null;
+                CartoonPrefab newFilm = null;
                 if (mode == 5)
                 {
                     filmRow5.gameObject.SetActive(true);
-                    tempPrefab = Instantiate(filmPrefab5, filmRow5).GetComponent<CartoonPrefab>();
+                    newFilm = Instantiate(filmPrefab5, filmRow5).GetComponent<CartoonPrefab>();
                 }
                 else if (mode == 3)
                 {
                     filmRow3.gameObject.SetActive(true);
                     // Pins row 3 to y = -10 on every added item.
                     filmRow3.localPosition = new Vector3(filmRow3.localPosition.x, -10, 0);
-                    tempPrefab = Instantiate(filmPrefab3, filmRow3).GetComponent<CartoonPrefab>();
+                    newFilm = Instantiate(filmPrefab3, filmRow3).GetComponent<CartoonPrefab>();
                 }
                 else if (mode == 4)
                 {
                     filmRow4.gameObject.SetActive(true);
-                    tempPrefab = Instantiate(filmPrefab4, filmRow4).GetComponent<CartoonPrefab>();
+                    newFilm = Instantiate(filmPrefab4, filmRow4).GetComponent<CartoonPrefab>();
                     scrollRect.horizontal = false;
                     hideBars();
                 }
@@ -112,8 +112,8 @@ public class CartoonRow : MonoBehaviour
                     return;
                 }
 
-                tempPrefab.setHomeFilm(json[i], mode, bgimage);
-                films.Add(tempPrefab);
+                newFilm.setHomeFilm(json[i], mode, bgimage);
+                films.Add(newFilm);
                 // Because the loop runs backwards, mode 4 keeps only the last non-null entry.
                 if (mode == 4) break;
             }
@@ -125,12 +125,12 @@ public class CartoonRow : MonoBehaviour
     /// </summary>
     public void setBanner(JSONNode json)
     {
-        CartoonPrefab tempPrefab = null;
+        CartoonPrefab newFilm = null;
         filmRow4.gameObject.SetActive(true);
-        tempPrefab = Instantiate(filmPrefab1, filmRow4).GetComponent<CartoonPrefab>();
+        newFilm = Instantiate(filmPrefab1, filmRow4).GetComponent<CartoonPrefab>();
         scrollRect.horizontal = false;
-        tempPrefab.bannerSetUp(json);
-        films.Add(tempPrefab);
+        newFilm.bannerSetUp(json);
+        films.Add(newFilm);
         hideBars();
     }
 

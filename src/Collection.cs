@@ -105,11 +105,11 @@ public class Collection : MonoBehaviour
         for (var i = 0; i < count; i++)
         {
             if (json[i] == null) continue;
-            var tempPrefab = Instantiate(filmPrefab, transform);
-            tempPrefab.pageName = pageName;
-            tempPrefab.setCloseEnable();
-            tempPrefab.setHomeFilm(json[i], 3);
-            films.Add(tempPrefab);
+            var newFilm = Instantiate(filmPrefab, transform);
+            newFilm.pageName = pageName;
+            newFilm.setCloseEnable();
+            newFilm.setHomeFilm(json[i], 3);
+            films.Add(newFilm);
         }
     }
 }

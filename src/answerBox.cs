@@ -23,11 +23,11 @@ public class answerBox : MonoBehaviour
     /// <summary>
     /// Stores both callbacks; yes and No each call one with an empty string.
     /// </summary>
-    public void ShowPopUpQuestion(string str,System.Action<string> onComplete, System.Action<string> onFalse)
+    public void ShowPopUpQuestion(string question,System.Action<string> onComplete, System.Action<string> onFalse)
     {
         onCompleteQuestion = onComplete;
         onFalseQuestion = onFalse;
-        TextEx.SetText(text, str, false, false);
+        TextEx.SetText(text, question, false, false);
     }
 
     public void yes()
