@@ -299,7 +299,7 @@ public class ProductPage : MonoBehaviour
      
         // A missing last_watched_file gives a watch_length of 0, which is stored as zero played
         // time for that id.
-        int played = (int)last_watched_file["watch_length"];
+        int played = last_watched_file["watch_length"];
         UtilityClass.SetPlayedTime(last_watched_file["id"], (ulong)played);
         
         JSONNode isp = json["isp"];
