@@ -313,7 +313,8 @@ public class CartoonPrefab : MonoBehaviour
             id = json["id"];
             productType = json["product_type"];
             string file_type = json["files"][0]["file_type"];
-            // File type "2" means MP4 and "3" MP3, as on the detail page; every other value is treated as HLS.
+            // File type "2" means MP4 and "3" MP3, as on the detail page; every other value is
+            // treated as HLS.
             fileType = (file_type == "2") ? FileType.MP4 : (file_type == "3") ? FileType.MP3 : FileType.HLS;
         }
         else if (flag == 3)
